@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace FormsVideoLibrary
+{
+	public interface IVideoPicker
+	{
+		Task<string> GetVideoFileAsync();
+	}
+}

@@ -1,0 +1,7 @@
+namespace TVCompetition.Models
+{
+    public class ApiUserScoreTV
+    {
+        public string UserRegisterId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TVCompetition.Models
+{
+    public class CacheUserInfo
+    {
+        public int CompetitionUserId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TVCompetition.Models
+{
+    public class HowAnswer
+    {
+        public string Id { get; set; }
+    }
+}

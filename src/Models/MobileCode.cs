@@ -1,0 +1,8 @@
+namespace TVCompetition.Models
+{
+    public class MobileCode
+    {
+        public string Phone { get; set; }
+        public string Code { get; set; }
+    }
+}

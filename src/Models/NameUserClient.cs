@@ -1,0 +1,7 @@
+namespace TVCompetition.Models
+{
+    public class NameUserClient
+    {
+        public string name { get; set; }
+    }
+}

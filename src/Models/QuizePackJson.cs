@@ -1,0 +1,7 @@
+namespace TVCompetition.Models
+{
+    public class QuizePackJson
+    {
+        public string TextJson { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TVCompetition.Models
+{
+    public class TokenRegister
+    {
+        public string data { get; set; }
+    }
+}

@@ -1,0 +1,601 @@
+using ImageCircle.Forms.Plugin.Abstractions;
+using Microsoft.AppCenter.Analytics;
+using Microsoft.AppCenter.Crashes;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using TouchEffect;
+using TVCompetition.Models;
+using TVCompetition.ViewModels;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace TVCompetition.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CompetitionsPlaying : ContentPage
+    {
+        /// <summary>
+        /// This is true only when Xamarin.Essentials reports full internet access; local or
+        /// constrained access counts as offline.
+        /// </summary>
+        public bool IsConnected => Connectivity.NetworkAccess == NetworkAccess.Internet;
+        bool _isTimerStart = true;
+        /// <summary>
+        /// This field is declared but not read or written anywhere in this class.
+        /// </summary>
+        int _TrueAnswer;
+        /// <summary>
+        /// This is static, so a received answer outlives this page instance. A new instance will
+        /// skip polling and show the answer panel at once while this value is still set.
+        /// </summary>
+        public static ApiSendUserAnswer _ApiAnswer;
+        bool _IsTimerStartPercent = true;
+        public CompetitionsPlaying()
+        {
+            InitializeComponent();
+
+        }
+
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+
+            // The flag is set again on every appearance, because the touch and change-follower
+            // handlers clear it when leaving the page.
+            _isTimerStart = true;
+            btnChangeFollower.Text = "تغییر دنبال کننده";
+            if (IsConnected)
+            {
+                try
+                {
+                    PlayingTVAppViewModel TVAppLocal = new PlayingTVAppViewModel();
+                    TVAppLocal = App.Database.GetCmpetitionsPlayingViewModel();
+                    // This loop re-reads the local database until CompetitionConfiguration is
+                    // present, with no delay and no limit. If the row never arrives, the page
+                    // stays in this loop.
+                    if (TVAppLocal.CompetitionConfiguration == null)
+                    {
+                        do
+                        {
+                            TVAppLocal = App.Database.GetCmpetitionsPlayingViewModel();
+                        } while (TVAppLocal.CompetitionConfiguration == null);
+                    }
+                    CompetitionConfiguration CompetitionConfigurationLocal = TVAppLocal.CompetitionConfiguration;
+                    List<CompetitionUser> CompetitionUsersListLocal = TVAppLocal.CompetitionUsersList;
+                    // The follower is matched by CompetitionUserId; if no user matches,
+                    // UserginFollowr is null and the next line throws, which the catch below
+                    // reports to Crashes.
+                    CompetitionUser UserginFollowr = CompetitionUsersListLocal.Where(i => i.CompetitionUserId == CompetitionConfigurationLocal.FollowerId).FirstOrDefault();
+                    // The follower is removed from the list, so the rest of the list fills slots 2
+                    // to 6 in their stored order. At least five other users are needed, or an
+                    // index below throws.
+                    CompetitionUsersListLocal = CompetitionUsersListLocal.Where(i => i.CompetitionUserId != CompetitionConfigurationLocal.FollowerId).ToList();
+                    //user 1
+                    ImgComp1.Source = new UriImageSource { Uri = new Uri(UserginFollowr.ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
+                    lblComp1.Text = UserginFollowr.FullName;
+                    Touch1.CommandParameter = UserginFollowr.CompetitionUserId;
+
+
+
+                    //user 2
+                    ImgComp2.Source = new UriImageSource { Uri = new Uri(CompetitionUsersListLocal[0].ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
+                    lblComp2.Text = CompetitionUsersListLocal[0].FullName;
+                    Touch2.CommandParameter = CompetitionUsersListLocal[0].CompetitionUserId;
+
+                    //user 3
+                    ImgComp3.Source = new UriImageSource { Uri = new Uri(CompetitionUsersListLocal[1].ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
+                    lblComp3.Text = CompetitionUsersListLocal[1].FullName;
+                    Touch3.CommandParameter = CompetitionUsersListLocal[1].CompetitionUserId;
+
+                    //user 4
+                    ImgComp4.Source = new UriImageSource { Uri = new Uri(CompetitionUsersListLocal[2].ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
+                    lblComp4.Text = CompetitionUsersListLocal[2].FullName;
+                    Touch4.CommandParameter = CompetitionUsersListLocal[2].CompetitionUserId;
+
+                    //user 5
+                    ImgComp5.Source = new UriImageSource { Uri = new Uri(CompetitionUsersListLocal[3].ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
+                    lblComp5.Text = CompetitionUsersListLocal[3].FullName;
+                    Touch5.CommandParameter = CompetitionUsersListLocal[3].CompetitionUserId;
+
+                    //user 6
+                    ImgComp6.Source = new UriImageSource { Uri = new Uri(CompetitionUsersListLocal[4].ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
+                    lblComp6.Text = CompetitionUsersListLocal[4].FullName;
+                    Touch6.CommandParameter = CompetitionUsersListLocal[4].CompetitionUserId;
+                    await ServiceLoop();
+                }
+                catch (Exception ex)
+                {
+                    Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.OnAppearing", "NotBackRequest" },
+                    };
+                    Crashes.TrackError(ex, diag_dict);
+                }
+            }
+            else
+            {
+                // Without internet the page neither loads users nor polls. It sends the user to
+                // the InternetAccess page instead.
+                await Navigation.PushAsync(new InternetAccess());
+            }
+        }
+        /// <summary>
+        /// Returning true always cancels the default back navigation. Leaving happens only if the
+        /// user confirms in the alert.
+        /// </summary>
+        protected override bool OnBackButtonPressed()
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                var answer = await DisplayAlert("خروج", "آیا می خواهید از برنامه خارج شوید", "بله", "خیر");
+                if (answer)
+                {
+                    // The flag is cleared so the polling loop stops before the process window is
+                    // closed.
+                    _isTimerStart = false;
+                    var BackMainfestPage = Process.GetCurrentProcess();
+                    // CloseMainWindow asks the process's main window to close; whether anything
+                    // happens depends on the platform.
+                    BackMainfestPage.CloseMainWindow();
+
+                }
+            });
+            return true;
+        }
+
+        private async  void Touch1_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
+        {
+            sender.IsEnabled = false;
+            try
+            {
+                // Clearing the flag ends ServiceLoop's polling before navigation. The loop is only
+                // started again when OnAppearing runs.
+                _isTimerStart = false;
+                Analytics.TrackEvent("CompetitionsPlaying.Touch1_Completed");
+                // CommandParameter is split on '$' and needs at least three integer parts. The
+                // values set in OnAppearing are plain user ids, so a value with fewer parts throws
+                // and is reported below.
+                await Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
+
+                sender.IsEnabled = true;
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.Touch1_Completed", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                sender.IsEnabled = true;
+            }
+
+            // The follower button is reset only by Touch1; the other touch handlers leave it as it
+            // is.
+            btnChangeFollower.Text = "تغییر دنبال کننده";
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                btnChangeFollower.IsEnabled = true;
+            });
+        }
+
+        async void ChangeFollower(object sender, EventArgs e)
+        {
+            // The button is enabled again only on failure. After a successful push it stays
+            // disabled until Touch1 resets it.
+            btnChangeFollower.IsEnabled = false;
+            try
+            {
+                // Polling stops before moving to Competitions, so the loop does not keep running
+                // behind the pushed page.
+                _isTimerStart = false;
+                await Navigation.PushAsync(new Competitions());
+
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.ChangeFollower", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                btnChangeFollower.IsEnabled = true;
+            }
+        }
+
+        public async Task ServiceLoop()
+        {
+
+            while (_isTimerStart)
+            {
+                try
+                {
+                    // Once an answer has been received, polling stops and the question panel is
+                    // swapped for the logo and the answer panel: fade-out 250 ms, logo fade-in
+                    // 1000 ms, answer fade-in 2000 ms.
+                    if (_ApiAnswer != null)
+                    {
+                        _isTimerStart = false;
+                        await TopQuestions.FadeTo(0, 250);
+                        TopQuestions.IsVisible = false;
+                        TopLogo.IsVisible = true;
+                        TopLogo.Opacity = 0;
+                        await TopLogo.FadeTo(1, 1000);
+                        TopHowAnswer.IsVisible = true;
+                        TopHowAnswer.Opacity = 0;
+                        await TopHowAnswer.FadeTo(1, 2000);
+
+                        return;
+                    }
+
+                    // lblCount1.Text must hold an integer, or int.Parse throws. The exception is
+                    // tracked and the loop runs again straight away, with no pause between
+                    // attempts.
+                    var data = await TVAppService.CheckAnswer(int.Parse(lblCount1.Text));
+                    if (data != null)
+                    {
+                        if (!String.IsNullOrEmpty(data.CachedTvHeader))
+                        {
+                            // A question is taken only when the cached header differs from the
+                            // last one seen. The same response is not taken twice, and the shared
+                            // HttpCache value is updated before the body is stored.
+                            if (data.CachedTvHeader != HttpCaching.HttpCache._cachedTvHeader)
+                            {
+                                HttpCaching.HttpCache._cachedTvHeader = data.CachedTvHeader;
+                                _ApiAnswer = data.body;
+                            }
+                        }
+
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.ServiceLoop", "NotBackRequest" },
+                    };
+                    Crashes.TrackError(ex, diag_dict);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The method only pauses 500 ms when offline and otherwise returns at once; it changes no
+        /// state.
+        /// </summary>
+        async public void UpdateAnswerAudience()
+        {
+            if (!IsConnected)
+            {
+                await Task.Delay(500);
+                return;
+            }
+        }
+
+
+        private void Touch2_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
+        {
+            sender.IsEnabled = false;
+            try
+            {
+                _isTimerStart = false;
+               Analytics.TrackEvent("CompetitionsPlaying.Touch2_Completed");
+                // Navigation is not awaited here, unlike Touch1. IsEnabled is restored right away,
+                // and a failure during the push does not reach this catch.
+                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
+                sender.IsEnabled = true;
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.Touch2_Completed", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                sender.IsEnabled = true;
+            }
+        }
+        private void Touch3_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
+        {
+            sender.IsEnabled = false;
+            try
+            {
+                _isTimerStart = false;
+                Analytics.TrackEvent("CompetitionsPlaying.Touch3_Completed");
+                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
+
+                sender.IsEnabled = true;
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.Touch3_Completed", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                sender.IsEnabled = true;
+            }
+        }
+        private void Touch4_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
+        {
+            sender.IsEnabled = false;
+            try
+            {
+                _isTimerStart = false;
+                Analytics.TrackEvent("CompetitionsPlaying.Touch4_Completed");
+                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
+
+                sender.IsEnabled = true;
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.Touch4_Completed", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                sender.IsEnabled = true;
+            }
+        }
+        private void Touch5_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
+        {
+            sender.IsEnabled = false;
+            try
+            {
+                _isTimerStart = false;
+                Analytics.TrackEvent("CompetitionsPlaying.Touch5_Completed");
+                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
+
+                sender.IsEnabled = true;
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.Touch5_Completed", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                sender.IsEnabled = true;
+            }
+        }
+        private void Touch6_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
+        {
+            sender.IsEnabled = false;
+            try
+            {
+                _isTimerStart = false;
+                Analytics.TrackEvent("CompetitionsPlaying.Touch6_Completed");
+                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
+
+                sender.IsEnabled = true;
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "CompetitionsPlaying.Touch6_Completed", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                sender.IsEnabled = true;
+            }
+        }
+
+        async void Button_Clicked1(System.Object sender, System.EventArgs e)
+        {
+            btn1.IsEnabled = false;
+            btn2.IsEnabled = false;
+            btn3.IsEnabled = false;
+            btn4.IsEnabled = false;
+            try
+            {
+                // _ApiAnswer is set only by ServiceLoop. If a button is pressed before a question
+                // arrives, this line throws, and the catch enables the buttons again.
+                _ApiAnswer.AnswerNumber = "1";
+                // The local user is read with a blocking .Result on a pool thread. The UI thread
+                // waits here until the database call completes.
+                var CountScore = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
+                // A right answer adds 10 points. A wrong answer takes 10 away only while the score
+                // is at least 10, so the score never drops below zero here; from 5, it stays 5.
+                if (_ApiAnswer.True == "1")
+                {
+                    int CountScoreLocal = (int)CountScore.Score;
+                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
+                    CountScore.Score = CountScoreLocal + 10;
+                    // CountCompetitionActivity is set to 1 rather than increased, and the value
+                    // read above is not used afterwards.
+                    CountScore.CountCompetitionActivity = 1;
+                    PersianCalendar persian = new PersianCalendar();
+                    DateTime now = DateTime.Now;
+                    // The date is stored as Persian-calendar year/month/day without zero padding,
+                    // for example "1402/7/5".
+                    string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
+                    CountScore.LastActivityTime = date;
+                    CountScore.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(CountScore);
+                }
+                else if (CountScore.Score >= 10)
+                {
+                    int CountScoreLocal = (int)CountScore.Score;
+                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
+                    CountScore.Score = CountScoreLocal - 10;
+                    CountScore.CountCompetitionActivity = 1;
+                    PersianCalendar persian = new PersianCalendar();
+                    DateTime now = DateTime.Now;
+                    string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
+                    CountScore.LastActivityTime = date;
+                    CountScore.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(CountScore);
+                }
+
+                // The answered question is saved whether the answer was right or wrong. Only
+                // CompetitionQuestionId is set on the saved record.
+                CheckAnswerQuestions Question = new CheckAnswerQuestions();
+
+                Question.CompetitionQuestionId = Convert.ToInt32(_ApiAnswer.CompetitionQuestionId);
+                // .Wait() blocks the UI thread until the insert completes. A failure here surfaces
+                // as an AggregateException and goes to the catch below.
+                Task.Run(async () => await App.Database.InsertAnswerAsync(Question)).Wait();
+
+                await TopQuestions.FadeTo(0, 250);
+                TopQuestions.IsVisible = false;
+                TopLogo.IsVisible = true;
+                TopLogo.Opacity = 0;
+                await TopLogo.FadeTo(1, 1000);
+                TopHowAnswer.IsVisible = true;
+                TopHowAnswer.Opacity = 0;
+                await TopHowAnswer.FadeTo(1, 2000);
+            }
+            catch (Exception ex)
+            {
+                // The buttons are enabled again only when an error occurs. On success they stay
+                // disabled, so only one answer is taken per question.
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "Questions.Button_Clicked1", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                btn1.IsEnabled = true;
+                btn2.IsEnabled = true;
+                btn3.IsEnabled = true;
+                btn4.IsEnabled = true;
+            }
+        }
+
+        async void Button_Clicked2(System.Object sender, System.EventArgs e)
+        {
+            btn1.IsEnabled = false;
+            btn2.IsEnabled = false;
+            btn3.IsEnabled = false;
+            btn4.IsEnabled = false;
+            try
+            {
+                _ApiAnswer.AnswerNumber = "2";
+                var CountScore = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
+                // This is the same scoring as Button_Clicked1, with "2" as the option compared
+                // against _ApiAnswer.True.
+                if (_ApiAnswer.True == "2")
+                {
+                    int CountScoreLocal = (int)CountScore.Score;
+                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
+                    CountScore.Score = CountScoreLocal + 10;
+                    CountScore.CountCompetitionActivity = 1;
+                    PersianCalendar persian = new PersianCalendar();
+                    DateTime now = DateTime.Now;
+                    string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
+                    CountScore.LastActivityTime = date;
+                    CountScore.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(CountScore);
+                }
+                else if (CountScore.Score >= 10)
+                {
+                    int CountScoreLocal = (int)CountScore.Score;
+                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
+                    CountScore.Score = CountScoreLocal - 10;
+                    CountScore.CountCompetitionActivity = 1;
+                    PersianCalendar persian = new PersianCalendar();
+                    DateTime now = DateTime.Now;
+                    string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
+                    CountScore.LastActivityTime = date;
+                    CountScore.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(CountScore);
+                }
+
+                CheckAnswerQuestions Question = new CheckAnswerQuestions();
+
+                Question.CompetitionQuestionId = Convert.ToInt32(_ApiAnswer.CompetitionQuestionId);
+                Task.Run(async () => await App.Database.InsertAnswerAsync(Question)).Wait();
+
+                await TopQuestions.FadeTo(0, 250);
+                TopQuestions.IsVisible = false;
+                TopLogo.IsVisible = true;
+                TopLogo.Opacity = 0;
+                await TopLogo.FadeTo(1, 1000);
+                TopHowAnswer.IsVisible = true;
+                TopHowAnswer.Opacity = 0;
+                await TopHowAnswer.FadeTo(1, 2000);
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "Questions.Button_Clicked2", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                btn1.IsEnabled = true;
+                btn2.IsEnabled = true;
+                btn3.IsEnabled = true;
+                btn4.IsEnabled = true;
+            }
+        }
+        async void Button_Clicked3(System.Object sender, System.EventArgs e)
+        {
+            btn1.IsEnabled = false;
+            btn2.IsEnabled = false;
+            btn3.IsEnabled = false;
+            btn4.IsEnabled = false;
+            try
+            {
+                _ApiAnswer.AnswerNumber = "3";
+                var CountScore = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
+                // This is the same scoring as Button_Clicked1, with "3" as the option compared
+                // against _ApiAnswer.True.
+                if (_ApiAnswer.True == "3")
+                {
+                    int CountScoreLocal = (int)CountScore.Score;
+                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
+                    CountScore.Score = CountScoreLocal + 10;
+                    CountScore.CountCompetitionActivity = 1;
+                    PersianCalendar persian = new PersianCalendar();
+                    DateTime now = DateTime.Now;
+                    string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
+                    CountScore.LastActivityTime = date;
+                    CountScore.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(CountScore);
+                }
+                else if (CountScore.Score >= 10)
+                {
+                    int CountScoreLocal = (int)CountScore.Score;
+                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
+                    CountScore.Score = CountScoreLocal - 10;
+                    CountScore.CountCompetitionActivity = 1;
+                    PersianCalendar persian = new PersianCalendar();
+                    DateTime now = DateTime.Now;
+                    string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
+                    CountScore.LastActivityTime = date;
+                    CountScore.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(CountScore);
+                }
+
+                CheckAnswerQuestions Question = new CheckAnswerQuestions();
+
+                Question.CompetitionQuestionId = Convert.ToInt32(_ApiAnswer.CompetitionQuestionId);
+                Task.Run(async () => await App.Database.InsertAnswerAsync(Question)).Wait();
+
+                await TopQuestions.FadeTo(0, 250);
+                TopQuestions.IsVisible = false;
+                TopLogo.IsVisible = true;
+                TopLogo.Opacity = 0;
+                await TopLogo.FadeTo(1, 1000);
+                TopHowAnswer.IsVisible = true;
+                TopHowAnswer.Opacity = 0;
+                await TopHowAnswer.FadeTo(1, 2000);
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> diag_dict = new Dictionary<string, string>
+                    {
+                        { "Questions.Button_Clicked3", "NotBackRequest" },
+                    };
+                Crashes.TrackError(ex, diag_dict);
+                btn1.IsEnabled = true;
+                btn2.IsEnabled = true;
+                btn3.IsEnabled = true;
+                btn4.IsEnabled = true;
+            }
+        }
+    }
+}
