@@ -8,7 +8,6 @@ using TVCompetition.Data;
 using TVCompetition.Models;
 using TVCompetition.Services;
 using TVCompetition.Views;
-using TVCompetition.Views.LanguageViews;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

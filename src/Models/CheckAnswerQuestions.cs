@@ -1,5 +1,4 @@
 using SQLite;
-using TVCompetition.CustomRender;
 
 namespace TVCompetition.Models
 {

@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using TouchEffect;
 using TouchEffect.EventArgs;
 using TVCompetition.Helper;
-using TVCompetition.Interface;
 using TVCompetition.Models;
 using TVCompetition.ViewModels;
 using Xamarin.Forms;
