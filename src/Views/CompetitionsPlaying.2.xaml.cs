@@ -13,11 +13,8 @@ using Acr.UserDialogs;
 
 namespace TVCompetition.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompetitionsPlaying : ContentPage
     {
-        public static ApiSendUserAnswer _ApiAnswer;
-
         /// <summary>
         /// ادامه سوال جواب ندادن به فراخوانی بازگشت
         /// </summary>

@@ -16,7 +16,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TVCompetition.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompetitionsPlaying : ContentPage
     {
         bool ia()
@@ -491,6 +490,7 @@ namespace TVCompetition.Views
                 try
                 {
                     int userid = Convert.ToInt32(((TouchView)sender).CommandParameter);
+                    await CompetitionsData.SendMemeberAsync(userid);
                     // The fade is awaited so the panel finishes fading out before it is hidden and
                     // the logo comes back.
                     await TopHowAnswer.FadeTo(0, 250);

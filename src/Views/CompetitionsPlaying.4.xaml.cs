@@ -2,7 +2,6 @@ using System;
 using TVCompetition.Models;
 using TVCompetition.Services;
 using TVCompetition.ViewModels;
-using TVCompetition.Views.CustomViews;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,7 +13,6 @@ using TVCompetition.Helper;
 
 namespace TVCompetition.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CompetitionsPlaying : ContentPage
     {
         /// <summary>
@@ -23,6 +21,12 @@ namespace TVCompetition.Views
         /// </summary>
         private async Task LoopData()
         {
+            int userid1 = Convert.ToInt32(Touch1.CommandParameter);
+            int userid2 = Convert.ToInt32(Touch2.CommandParameter);
+            int userid3 = Convert.ToInt32(Touch3.CommandParameter);
+            int userid4 = Convert.ToInt32(Touch4.CommandParameter);
+            int userid5 = Convert.ToInt32(Touch5.CommandParameter);
+            int userid6 = Convert.ToInt32(Touch6.CommandParameter);
             if (_isTimerStart)
             {
                 string response = null;
@@ -417,6 +421,12 @@ namespace TVCompetition.Views
                 });
             }
 
+        }
+
+        private void NavigateToStart()
+        {
+            _isTimerStart = false;
+            Navigation.PushAsync(new UserProfile());
         }
     }
 }

@@ -30,8 +30,7 @@ namespace TVCompetition.Views
         /// </summary>
         int _TrueAnswer;
         /// <summary>
-        /// This is static, so a received answer outlives this page instance. A new instance will
-        /// skip polling and show the answer panel at once while this value is still set.
+        /// This is static, so a received answer outlives this page instance.
         /// </summary>
         public static ApiSendUserAnswer _ApiAnswer;
         bool _IsTimerStartPercent = true;
@@ -45,8 +44,8 @@ namespace TVCompetition.Views
         {
             base.OnAppearing();
 
-            // The flag is set again on every appearance, because the touch and change-follower
-            // handlers clear it when leaving the page.
+            // The flag is set again on every appearance, because the change-follower handler
+            // clears it when leaving the page.
             _isTimerStart = true;
             btnChangeFollower.Text = "تغییر دنبال کننده";
             if (IsConnected)
@@ -148,45 +147,10 @@ namespace TVCompetition.Views
             return true;
         }
 
-        private async  void Touch1_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
-        {
-            sender.IsEnabled = false;
-            try
-            {
-                // Clearing the flag ends ServiceLoop's polling before navigation. The loop is only
-                // started again when OnAppearing runs.
-                _isTimerStart = false;
-                Analytics.TrackEvent("CompetitionsPlaying.Touch1_Completed");
-                // CommandParameter is split on '$' and needs at least three integer parts. The
-                // values set in OnAppearing are plain user ids, so a value with fewer parts throws
-                // and is reported below.
-                await Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
-
-                sender.IsEnabled = true;
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> diag_dict = new Dictionary<string, string>
-                    {
-                        { "CompetitionsPlaying.Touch1_Completed", "NotBackRequest" },
-                    };
-                Crashes.TrackError(ex, diag_dict);
-                sender.IsEnabled = true;
-            }
-
-            // The follower button is reset only by Touch1; the other touch handlers leave it as it
-            // is.
-            btnChangeFollower.Text = "تغییر دنبال کننده";
-            Device.BeginInvokeOnMainThread(() =>
-            {
-                btnChangeFollower.IsEnabled = true;
-            });
-        }
-
         async void ChangeFollower(object sender, EventArgs e)
         {
             // The button is enabled again only on failure. After a successful push it stays
-            // disabled until Touch1 resets it.
+            // disabled.
             btnChangeFollower.IsEnabled = false;
             try
             {
@@ -207,62 +171,6 @@ namespace TVCompetition.Views
             }
         }
 
-        public async Task ServiceLoop()
-        {
-
-            while (_isTimerStart)
-            {
-                try
-                {
-                    // Once an answer has been received, polling stops and the question panel is
-                    // swapped for the logo and the answer panel: fade-out 250 ms, logo fade-in
-                    // 1000 ms, answer fade-in 2000 ms.
-                    if (_ApiAnswer != null)
-                    {
-                        _isTimerStart = false;
-                        await TopQuestions.FadeTo(0, 250);
-                        TopQuestions.IsVisible = false;
-                        TopLogo.IsVisible = true;
-                        TopLogo.Opacity = 0;
-                        await TopLogo.FadeTo(1, 1000);
-                        TopHowAnswer.IsVisible = true;
-                        TopHowAnswer.Opacity = 0;
-                        await TopHowAnswer.FadeTo(1, 2000);
-
-                        return;
-                    }
-
-                    // lblCount1.Text must hold an integer, or int.Parse throws. The exception is
-                    // tracked and the loop runs again straight away, with no pause between
-                    // attempts.
-                    var data = await TVAppService.CheckAnswer(int.Parse(lblCount1.Text));
-                    if (data != null)
-                    {
-                        if (!String.IsNullOrEmpty(data.CachedTvHeader))
-                        {
-                            // A question is taken only when the cached header differs from the
-                            // last one seen. The same response is not taken twice, and the shared
-                            // HttpCache value is updated before the body is stored.
-                            if (data.CachedTvHeader != HttpCaching.HttpCache._cachedTvHeader)
-                            {
-                                HttpCaching.HttpCache._cachedTvHeader = data.CachedTvHeader;
-                                _ApiAnswer = data.body;
-                            }
-                        }
-
-                    }
-                }
-                catch (Exception ex)
-                {
-                    Dictionary<string, string> diag_dict = new Dictionary<string, string>
-                    {
-                        { "CompetitionsPlaying.ServiceLoop", "NotBackRequest" },
-                    };
-                    Crashes.TrackError(ex, diag_dict);
-                }
-            }
-        }
-
         /// <summary>
         /// The method only pauses 500 ms when offline and otherwise returns at once; it changes no
         /// state.
@@ -276,113 +184,6 @@ namespace TVCompetition.Views
             }
         }
 
-
-        private void Touch2_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
-        {
-            sender.IsEnabled = false;
-            try
-            {
-                _isTimerStart = false;
-               Analytics.TrackEvent("CompetitionsPlaying.Touch2_Completed");
-                // Navigation is not awaited here, unlike Touch1. IsEnabled is restored right away,
-                // and a failure during the push does not reach this catch.
-                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
-                sender.IsEnabled = true;
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> diag_dict = new Dictionary<string, string>
-                    {
-                        { "CompetitionsPlaying.Touch2_Completed", "NotBackRequest" },
-                    };
-                Crashes.TrackError(ex, diag_dict);
-                sender.IsEnabled = true;
-            }
-        }
-        private void Touch3_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
-        {
-            sender.IsEnabled = false;
-            try
-            {
-                _isTimerStart = false;
-                Analytics.TrackEvent("CompetitionsPlaying.Touch3_Completed");
-                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
-
-                sender.IsEnabled = true;
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> diag_dict = new Dictionary<string, string>
-                    {
-                        { "CompetitionsPlaying.Touch3_Completed", "NotBackRequest" },
-                    };
-                Crashes.TrackError(ex, diag_dict);
-                sender.IsEnabled = true;
-            }
-        }
-        private void Touch4_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
-        {
-            sender.IsEnabled = false;
-            try
-            {
-                _isTimerStart = false;
-                Analytics.TrackEvent("CompetitionsPlaying.Touch4_Completed");
-                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
-
-                sender.IsEnabled = true;
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> diag_dict = new Dictionary<string, string>
-                    {
-                        { "CompetitionsPlaying.Touch4_Completed", "NotBackRequest" },
-                    };
-                Crashes.TrackError(ex, diag_dict);
-                sender.IsEnabled = true;
-            }
-        }
-        private void Touch5_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
-        {
-            sender.IsEnabled = false;
-            try
-            {
-                _isTimerStart = false;
-                Analytics.TrackEvent("CompetitionsPlaying.Touch5_Completed");
-                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
-
-                sender.IsEnabled = true;
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> diag_dict = new Dictionary<string, string>
-                    {
-                        { "CompetitionsPlaying.Touch5_Completed", "NotBackRequest" },
-                    };
-                Crashes.TrackError(ex, diag_dict);
-                sender.IsEnabled = true;
-            }
-        }
-        private void Touch6_Completed(TouchView sender, TouchEffect.EventArgs.TouchCompletedEventArgs args)
-        {
-            sender.IsEnabled = false;
-            try
-            {
-                _isTimerStart = false;
-                Analytics.TrackEvent("CompetitionsPlaying.Touch6_Completed");
-                Navigation.PushAsync(new ProfileUserInCompetition(int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[0]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[1]), int.Parse(sender.CommandParameter.ToString().Trim().Split('$')[2])));
-
-                sender.IsEnabled = true;
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> diag_dict = new Dictionary<string, string>
-                    {
-                        { "CompetitionsPlaying.Touch6_Completed", "NotBackRequest" },
-                    };
-                Crashes.TrackError(ex, diag_dict);
-                sender.IsEnabled = true;
-            }
-        }
 
         async void Button_Clicked1(System.Object sender, System.EventArgs e)
         {
