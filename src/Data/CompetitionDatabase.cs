@@ -107,7 +107,7 @@ namespace TVCompetition.Data
         }
         public void SaveConfig(int id)
         {
-            _database.DeleteAllAsync<CompetitionConfiguration>();
+            _database.DeleteAllAsync<CompetitionConfiguration>().Wait();
             var ok = Task.Run(async () => await SaveConfigurationFollower(id)).Result;
         }
 
