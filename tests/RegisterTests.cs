@@ -44,6 +44,7 @@ namespace TVCompetition.Tests
             Assert.Contains("label: سارا", screen);
             Assert.Contains("label: 0", screen);
             server.WaitForLine("register 1: سارا, اصفهان, 09121112233");
+            Assert.Contains("== Intro", phone.Since(0));
         }
 
         [Fact]

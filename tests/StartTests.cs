@@ -34,9 +34,10 @@ namespace TVCompetition.Tests
             using var phone = new Phone(new Device(), server, offline: true);
             phone.WaitFor("label: اتصال اینترنت خود را چک نمایید");
 
+            var mark = phone.Mark;
             phone.Send("tap تلاش مجدد");
-            var screen = phone.WaitFor("== InternetAccess");
-            Assert.DoesNotContain("Intro", phone.Since(0));
+            phone.WaitFor("== InternetAccess");
+            Assert.DoesNotContain("== Intro", phone.Since(mark));
 
             phone.Send("online");
             phone.Send("tap تلاش مجدد");

@@ -104,8 +104,9 @@ namespace Phone
         {
             // What a page's renderer does when it is made: alerts asked for before now are shown.
             page.IsPlatformEnabled = true;
+            var shown = page is NavigationPage navigation ? navigation.CurrentPage : page;
             ((IPageController)page).SendAppearing();
-            _ui.Invoke(Show);
+            Show(shown);
         }
 
         static Page CurrentPage => ((NavigationPage)_app.MainPage).CurrentPage;
@@ -154,7 +155,7 @@ namespace Phone
                     Connectivity.NetworkAccess = NetworkAccess.Internet;
                     break;
                 case "show":
-                    Show();
+                    Show(CurrentPage);
                     break;
                 default:
                     Console.WriteLine("unknown command: " + command);
@@ -214,9 +215,8 @@ namespace Phone
             }
         }
 
-        static void Show()
+        static void Show(Page page)
         {
-            var page = CurrentPage;
             var names = page.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                 .Where(f => f.GetCustomAttribute<GeneratedCodeAttribute>() != null && f.GetValue(page) is Element)
                 .ToDictionary(f => (Element)f.GetValue(page), f => f.Name);
