@@ -72,6 +72,8 @@ namespace TVCompetition.Tests
 
             phone.Send("tap BackUserProfile");
             Assert.Contains("label: کاوه", phone.WaitFor("== UserProfile"));
+            phone.Send("back");
+            phone.WaitFor("alert: خروج | آیا می خواهید از برنامه خارج شوید | accept: بله | cancel: خیر");
         }
     }
 }
