@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+using System.Threading;
 using TVCompetition.Models;
 using Xunit;
 
@@ -46,6 +48,9 @@ namespace TVCompetition.Tests
             var mark = phone.Mark;
             server.EditShow(show => show["Running"] = true);
             phone.WaitForLine("== UserProfile", mark, 25);
+            // The page left through بازگشت polls no more, so only the one still showing opens Intro.
+            Thread.Sleep(11000);
+            Assert.Single(Regex.Matches(phone.Since(mark), "== Intro"));
         }
 
         [Fact]

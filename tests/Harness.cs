@@ -82,6 +82,8 @@ namespace TVCompetition.Tests
             throw new XunitException($"'{pattern}' never came; it printed:\n{Since(mark)}");
         }
 
+        public bool Ends(int seconds = 10) => Process.WaitForExit(seconds * 1000);
+
         public void Dispose()
         {
             if (!Process.HasExited)

@@ -74,6 +74,8 @@ namespace TVCompetition.Tests
             Assert.Contains("label: کاوه", phone.WaitFor("== UserProfile"));
             phone.Send("back");
             phone.WaitFor("alert: خروج | آیا می خواهید از برنامه خارج شوید | accept: بله | cancel: خیر");
+            phone.Send("accept");
+            Assert.True(phone.Ends());
         }
     }
 }

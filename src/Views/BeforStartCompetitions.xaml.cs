@@ -122,6 +122,7 @@ namespace TVCompetition.Views
 
         private void BackBtnProfile_Clicked(object sender, EventArgs e)
         {
+            _isTimerStartCompetitions = false;
             Navigation.PushAsync(new UserProfile());
         }
         private void StopTimerAndOpenIntro()

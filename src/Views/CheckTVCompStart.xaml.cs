@@ -63,7 +63,7 @@ namespace TVCompetition.Views
                 if (result)
                 {
                     Process currentProcess = Process.GetCurrentProcess();
-                    currentProcess.CloseMainWindow();
+                    currentProcess.Kill();
                 }
             });
 

@@ -134,13 +134,10 @@ namespace TVCompetition.Views
                 var answer = await DisplayAlert("خروج", "آیا می خواهید از برنامه خارج شوید", "بله", "خیر");
                 if (answer)
                 {
-                    // The flag is cleared so the polling loop stops before the process window is
-                    // closed.
+                    // The flag is cleared so the polling loop stops before the process ends.
                     _isTimerStart = false;
                     var BackMainfestPage = Process.GetCurrentProcess();
-                    // CloseMainWindow asks the process's main window to close; whether anything
-                    // happens depends on the platform.
-                    BackMainfestPage.CloseMainWindow();
+                    BackMainfestPage.Kill();
 
                 }
             });

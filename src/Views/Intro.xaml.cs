@@ -124,7 +124,7 @@ namespace TVCompetition.Views
             else
             {
                 //shutdown
-                Process.GetCurrentProcess().CloseMainWindow();
+                Process.GetCurrentProcess().Kill();
             }
         }
     }

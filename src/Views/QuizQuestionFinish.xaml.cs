@@ -51,7 +51,7 @@ namespace TVCompetition.Views
             {
                 bool answer = await DisplayAlert("خروج", "آیا می خواهید از برنامه خارج شوید", "بله", "خیر");
 
-                if (answer) System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                if (answer) System.Diagnostics.Process.GetCurrentProcess().Kill();
             });
             return true;
         }

@@ -58,7 +58,7 @@ namespace TVCompetition.Views
                 var answer = await DisplayAlert("خروج", "آیا می خواهید از برنامه خارج شوید", "بله", "خیر");
                 if (answer)
                 {
-                    Process.GetCurrentProcess().CloseMainWindow();
+                    Process.GetCurrentProcess().Kill();
                 }
             });
 

@@ -34,7 +34,7 @@ namespace TVCompetition.Views
                 if (answer)
                 {
                     var aps = System.Diagnostics.Process.GetCurrentProcess();
-                    aps.CloseMainWindow();
+                    aps.Kill();
                 }
             });
             // Returning true stops the hardware back button from leaving this page; the app closes

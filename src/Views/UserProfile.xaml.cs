@@ -75,7 +75,7 @@ namespace TVCompetition.Views
             
             Device.BeginInvokeOnMainThread(async () => {
                 var answer = await DisplayAlert("خروج", "آیا می خواهید از برنامه خارج شوید", "بله", "خیر");
-                if (answer) System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+                if (answer) System.Diagnostics.Process.GetCurrentProcess().Kill();
             });
 
             // Returning true cancels the default back navigation. The alert runs afterwards on the
