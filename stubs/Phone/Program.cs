@@ -86,7 +86,9 @@ namespace Phone
             var controller = (INavigationPageController)navigation;
             controller.PushRequested += (sender, e) =>
             {
-                ((IPageController)navigation.CurrentPage).SendDisappearing();
+                // The pushed page is already the current one: the page under it disappears.
+                var stack = navigation.Navigation.NavigationStack;
+                ((IPageController)stack[stack.Count - 2]).SendDisappearing();
                 _ui.Invoke(() => Appear(navigation.CurrentPage));
             };
             controller.PopRequested += (sender, e) =>
