@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using TVCompetition.Data;
 using TVCompetition.Helper;
 using TVCompetition.Models;
@@ -61,15 +60,25 @@ namespace TVCompetition.Tests
             database.SaveConfig(1);
 
             database.DeleteAllTable();
-            for (int i = 0; i < 50 && database.GetCompetitionUsersAsync().Result.Count > 0; i++)
-            {
-                Thread.Sleep(100);
-            }
             Assert.Empty(database.GetCompetitionUsersAsync().Result);
             Assert.Empty(database.GetCompetitionAsync().Result);
             Assert.Null(database.GetCheckAnswerAsync(501).Result);
             Assert.Equal(3, database.GetHistoryChangeFollower().Result.ChangeFollwer);
             Assert.Equal(1, database.GetConfigurationFollower().Result.FollowerId);
+        }
+
+        [Fact]
+        public void FollowerDeletesAreDoneBeforeTheNewHistoryIsSaved()
+        {
+            var database = NewDatabase();
+            database.SaveHistoryChange(new HistoryChangeFollower { CompetitionsId = 7, ChangeFollwer = 3 }, true).Wait();
+            database.SaveConfig(1);
+
+            database.DeleteHistoryChangeFollower();
+            database.DeleteConfigurationFollower();
+            Assert.Null(database.GetConfigurationFollower().Result);
+            database.SaveHistoryChange(new HistoryChangeFollower { CompetitionsId = 8, ChangeFollwer = 3 }, true).Wait();
+            Assert.Equal(8, database.GetHistoryChangeFollower().Result.CompetitionsId);
         }
 
         [Fact]

@@ -120,7 +120,7 @@ namespace TVCompetition.Data
         {
             if (_database.Table<CompetitionConfiguration>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<CompetitionConfiguration>();
+                _database.DeleteAllAsync<CompetitionConfiguration>().Wait();
             }
         }
         public Task<int> InsertAnswerAsync(CheckAnswerQuestions checkAnswerQuestions)
@@ -152,7 +152,7 @@ namespace TVCompetition.Data
         }
         public void DeleteHistoryChangeFollower()
         {
-            _database.DeleteAllAsync<HistoryChangeFollower>();
+            _database.DeleteAllAsync<HistoryChangeFollower>().Wait();
         }
         public Task<int> InsertUserInfo(int id)
         {
@@ -166,7 +166,7 @@ namespace TVCompetition.Data
         }
         public void DeleteUserInfo()
         {
-            _database.DeleteAllAsync<CacheUserInfo>();
+            _database.DeleteAllAsync<CacheUserInfo>().Wait();
         }
         public Task<List<CacheUserInfo>> ListCacheUserInfo()
         {
@@ -216,11 +216,11 @@ namespace TVCompetition.Data
         }
         public void RemoveQuizPack(QuizPackService qzp)
         {
-            _= _database.DeleteAsync<QuizPackService>(qzp);
+            _database.DeleteAsync<QuizPackService>(qzp).Wait();
         }
         public void DeleteAllQuizPack()
         {
-            _database.DeleteAllAsync<QuizPackService>();
+            _database.DeleteAllAsync<QuizPackService>().Wait();
         }
         //مشخص کردن اینکه امروز مسابقه پخش کرده است یا خیر
         public Task<QuizPlayingDay> GetQuizDay()
@@ -242,42 +242,42 @@ namespace TVCompetition.Data
         {
             if (_database.Table<QuizPlayingDay>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<QuizPlayingDay>();
+                _database.DeleteAllAsync<QuizPlayingDay>().Wait();
             }
         }
         public void DeleteAllTable()
         {
             if (_database.Table<Competition>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<Competition>();
+                _database.DeleteAllAsync<Competition>().Wait();
             }
             if (_database.Table<CompetitionUser>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<CompetitionUser>();
+                _database.DeleteAllAsync<CompetitionUser>().Wait();
             }
             if (_database.Table<CompetitionQuestion>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<CompetitionQuestion>();
+                _database.DeleteAllAsync<CompetitionQuestion>().Wait();
             }
             if (_database.Table<CheckAnswerQuestions>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<CheckAnswerQuestions>();
+                _database.DeleteAllAsync<CheckAnswerQuestions>().Wait();
             }
             if (_database.Table<CheckTurnLightOff>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<CheckTurnLightOff>();
+                _database.DeleteAllAsync<CheckTurnLightOff>().Wait();
             }
             if (_database.Table<CacheUserInfo>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<CacheUserInfo>();
+                _database.DeleteAllAsync<CacheUserInfo>().Wait();
             }
             if (_database.Table<ChangeFollower>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<ChangeFollower>();
+                _database.DeleteAllAsync<ChangeFollower>().Wait();
             }
             if (_database.Table<QuizPackService>().FirstOrDefaultAsync() != null)
             {
-                _database.DeleteAllAsync<QuizPackService>();
+                _database.DeleteAllAsync<QuizPackService>().Wait();
             }
         }
     }
