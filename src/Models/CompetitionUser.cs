@@ -20,7 +20,7 @@ namespace TVCompetition.Models
         {
             get
             {
-                return LastName ?? "";
+                return ((FirstName ?? "") + " " + (LastName ?? "")).Trim();
             }
         }
     }

@@ -38,15 +38,17 @@ namespace TVCompetition.Services
                 HowAnswer howAnswer = new HowAnswer();
                 howAnswer.Id = testid;
 
-                HttpClient client = new HttpClient(new HttpClientHandler());
-                client.BaseAddress = new Uri(App.BackendUrl);
-                client.DefaultRequestHeaders.Authorization =
-                    new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
-                var stringContent = new StringContent(JsonConvert.SerializeObject(howAnswer), Encoding.UTF8, "application/json");
+                using (HttpClient client = new HttpClient(new HttpClientHandler()))
+                {
+                    client.BaseAddress = new Uri(App.BackendUrl);
+                    client.DefaultRequestHeaders.Authorization =
+                        new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
+                    var stringContent = new StringContent(JsonConvert.SerializeObject(howAnswer), Encoding.UTF8, "application/json");
 
-                // The response is never read, so a server-side rejection cannot be seen by the
-                // caller.
-                await client.PostAsync("app/AddClientToServerHowAnswerAsync/", stringContent);
+                    // The response is never read, so a server-side rejection cannot be seen by the
+                    // caller.
+                    await client.PostAsync("app/AddClientToServerHowAnswerAsync/", stringContent);
+                }
             }
             catch (Exception ex)
             {
@@ -70,13 +72,15 @@ namespace TVCompetition.Services
         {
             try
             {
-                HttpClient client = new HttpClient(new HttpClientHandler());
-                client.BaseAddress = new Uri(App.BackendUrl);
-                // The id is sent both as the JSON body and in the route.
-                var stringContent = new StringContent(JsonConvert.SerializeObject(id), Encoding.UTF8, "application/json");
+                using (HttpClient client = new HttpClient(new HttpClientHandler()))
+                {
+                    client.BaseAddress = new Uri(App.BackendUrl);
+                    // The id is sent both as the JSON body and in the route.
+                    var stringContent = new StringContent(JsonConvert.SerializeObject(id), Encoding.UTF8, "application/json");
 
-                // No bearer token is attached to this request.
-                await client.PostAsync($"app/LightTurnOffFollowerAsync/{id}", stringContent);
+                    // No bearer token is attached to this request.
+                    await client.PostAsync($"app/LightTurnOffFollowerAsync/{id}", stringContent);
+                }
             }
             catch (Exception ex)
             {
@@ -105,25 +109,27 @@ namespace TVCompetition.Services
             // Only the encrypted UserRegisterId is sent. The other fields of apiSendUserAnswer are
             // not used here.
             ApiUserScoreTV NewUserAnswer = new ApiUserScoreTV { UserRegisterId = UserRegisterId };
-            HttpClient client = new HttpClient(new HttpClientHandler());
-            client.BaseAddress = new Uri(App.BackendUrl);
-            client.DefaultRequestHeaders.Authorization =
-                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
-            try
+            using (HttpClient client = new HttpClient(new HttpClientHandler()))
             {
-                var stringContent = new StringContent(JsonConvert.SerializeObject(NewUserAnswer), Encoding.UTF8, "application/json");
-                await client.PostAsync("AppUser/UserAnswerTV/", stringContent);
-                // Returns 0 on both success and failure, so the result carries no status.
-                return 0;
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> attributes = new Dictionary<string, string>
-                        {
-                        {"CompetitionsData.SendUserAnswer", "NotBackRequest" }
-                        };
-                Crashes.TrackError(ex, attributes);
-                return 0;
+                client.BaseAddress = new Uri(App.BackendUrl);
+                client.DefaultRequestHeaders.Authorization =
+                    new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
+                try
+                {
+                    var stringContent = new StringContent(JsonConvert.SerializeObject(NewUserAnswer), Encoding.UTF8, "application/json");
+                    await client.PostAsync("AppUser/UserAnswerTV/", stringContent);
+                    // Returns 0 on both success and failure, so the result carries no status.
+                    return 0;
+                }
+                catch (Exception ex)
+                {
+                    Dictionary<string, string> attributes = new Dictionary<string, string>
+                            {
+                            {"CompetitionsData.SendUserAnswer", "NotBackRequest" }
+                            };
+                    Crashes.TrackError(ex, attributes);
+                    return 0;
+                }
             }
 
 
@@ -141,23 +147,25 @@ namespace TVCompetition.Services
             // This code runs outside the try, so a failure here propagates to the caller.
             var myToken = await GetTokenRegister.GetTokenAsync();
 
-            HttpClient client = new HttpClient(new HttpClientHandler());
-            client.BaseAddress = new Uri(App.BackendUrl);
-            client.DefaultRequestHeaders.Authorization =
-                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
-            try
+            using (HttpClient client = new HttpClient(new HttpClientHandler()))
             {
-                // The payload is serialized as given, with no field-level encryption.
-                var stringContent = new StringContent(JsonConvert.SerializeObject(apiActiveUser), Encoding.UTF8, "application/json");
-                await client.PostAsync("app/SendActiveFollowerAsync/", stringContent);
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> attributes = new Dictionary<string, string>
-                        {
-                        {"CompetitionsData.SendActiveFollower", "NotBackRequest" }
-                        };
-                Crashes.TrackError(ex, attributes);
+                client.BaseAddress = new Uri(App.BackendUrl);
+                client.DefaultRequestHeaders.Authorization =
+                    new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
+                try
+                {
+                    // The payload is serialized as given, with no field-level encryption.
+                    var stringContent = new StringContent(JsonConvert.SerializeObject(apiActiveUser), Encoding.UTF8, "application/json");
+                    await client.PostAsync("app/SendActiveFollowerAsync/", stringContent);
+                }
+                catch (Exception ex)
+                {
+                    Dictionary<string, string> attributes = new Dictionary<string, string>
+                            {
+                            {"CompetitionsData.SendActiveFollower", "NotBackRequest" }
+                            };
+                    Crashes.TrackError(ex, attributes);
+                }
             }
         }
         #endregion
@@ -181,8 +189,7 @@ namespace TVCompetition.Services
                     MobileCode mobileCodeEncrypt = new MobileCode { Phone = mobile, Code = code };
 
                     var stringContent = new StringContent(JsonConvert.SerializeObject(mobileCodeEncrypt), Encoding.UTF8, "application/json");
-                    // .Result blocks the calling thread until the response arrives.
-                    var result = client.PostAsync("AppUser/SmsCodeCheck/", stringContent).Result;
+                    var result = await client.PostAsync("AppUser/SmsCodeCheck/", stringContent);
                     // The server reply is an encrypted "true" or "false" string. Convert.ToBoolean
                     // throws on any other text, which makes the method return false.
                     string codeResult = SecurityEncryption.DecryptDataRijndael(await result.Content.ReadAsStringAsync());
@@ -225,7 +232,7 @@ namespace TVCompetition.Services
                     string mobile = SecurityEncryption.EncryptDataRijndaelNoStaticKey(apiUserRegister.Mobile);
                     ApiUserRegister userregister = new ApiUserRegister { Name = name, Province = province, Mobile = mobile };
                     var stringContent = new StringContent(JsonConvert.SerializeObject(userregister), Encoding.UTF8, "application/json");
-                    var result = client.PostAsync("app/SendRegister/", stringContent).Result;
+                    var result = await client.PostAsync("app/SendRegister/", stringContent);
                     var statuscode = result.StatusCode.ToString();
 
                     // The body is decrypted regardless of the status code, so an error body lands
@@ -270,89 +277,91 @@ namespace TVCompetition.Services
         {
             // Client setup sits outside the try, but these constructors are not expected to throw
             // for a valid BackendUrl.
-            HttpClient client = new HttpClient(new HttpClientHandler());
-            client.BaseAddress = new Uri(App.BackendUrl);
-            client.DefaultRequestHeaders.Authorization =
-                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
-            try
+            using (HttpClient client = new HttpClient(new HttpClientHandler()))
             {
-                // Sends the whole local user, field by field encrypted, and the server answers
-                // with new quiz packs.
-                var localUser = await App.Database.GetLocalUserAsync();
-                string Id = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Id.ToString());
-                string UserRegisterId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.UserRegisterId.ToString());
-                string UserName = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.UserName);
-                string Score = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Score.ToString());
-                string LastActivityTime = null;
-                // Empty optional fields are sent as null rather than encrypted.
-                if (!string.IsNullOrEmpty(localUser.LastActivityTime))
+                client.BaseAddress = new Uri(App.BackendUrl);
+                client.DefaultRequestHeaders.Authorization =
+                    new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
+                try
                 {
-                    LastActivityTime = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.LastActivityTime);
-                }
-                string CountCompetitionActivity = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.CountCompetitionActivity.ToString());
-                string LastQuizPackId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.LastQuizPackId.ToString());
-                string Rating = null;
-                if (!string.IsNullOrEmpty(localUser.Rating))
-                {
-                    Rating = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Rating);
-                }
-                LocalUserEncrypt localUserEncrypt = new LocalUserEncrypt { Id = Id, UserRegisterId = UserRegisterId, UserName = UserName, Score = Score, LastActivityTime = LastActivityTime, CountCompetitionActivity = CountCompetitionActivity, LastQuizPackId = LastQuizPackId, Rating = Rating };
-                var stringContent = new StringContent(JsonConvert.SerializeObject(localUserEncrypt), Encoding.UTF8, "application/json");
-                var result = client.PostAsync("app/GetQuizPack/", stringContent).Result;
-                var statuscode = result.StatusCode.ToString();
-
-                // The status is compared by its enum name as a string, such as "OK" or
-                // "Unauthorized".
-                if (statuscode == "Unauthorized")
-                {
-                    return false;
-                }
-                else if (statuscode == "OK")
-                {
-
-                    var resultContent = await result.Content.ReadAsStringAsync();
-                    if (!string.IsNullOrEmpty(resultContent))
+                    // Sends the whole local user, field by field encrypted, and the server answers
+                    // with new quiz packs.
+                    var localUser = await App.Database.GetLocalUserAsync();
+                    string Id = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Id.ToString());
+                    string UserRegisterId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.UserRegisterId.ToString());
+                    string UserName = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.UserName);
+                    string Score = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Score.ToString());
+                    string LastActivityTime = null;
+                    // Empty optional fields are sent as null rather than encrypted.
+                    if (!string.IsNullOrEmpty(localUser.LastActivityTime))
                     {
-                        var quizes = JsonConvert.DeserializeObject<List<QuizPackService>>(SecurityEncryption.DecryptDataRijndael(resultContent));
-                        // Returns true only when at least one pack was stored. A null list from
-                        // deserialization throws, and the catch then returns false.
-                        if (quizes.Count > 0)
+                        LastActivityTime = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.LastActivityTime);
+                    }
+                    string CountCompetitionActivity = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.CountCompetitionActivity.ToString());
+                    string LastQuizPackId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.LastQuizPackId.ToString());
+                    string Rating = null;
+                    if (!string.IsNullOrEmpty(localUser.Rating))
+                    {
+                        Rating = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Rating);
+                    }
+                    LocalUserEncrypt localUserEncrypt = new LocalUserEncrypt { Id = Id, UserRegisterId = UserRegisterId, UserName = UserName, Score = Score, LastActivityTime = LastActivityTime, CountCompetitionActivity = CountCompetitionActivity, LastQuizPackId = LastQuizPackId, Rating = Rating };
+                    var stringContent = new StringContent(JsonConvert.SerializeObject(localUserEncrypt), Encoding.UTF8, "application/json");
+                    var result = await client.PostAsync("app/GetQuizPack/", stringContent);
+                    var statuscode = result.StatusCode.ToString();
+
+                    // The status is compared by its enum name as a string, such as "OK" or
+                    // "Unauthorized".
+                    if (statuscode == "Unauthorized")
+                    {
+                        return false;
+                    }
+                    else if (statuscode == "OK")
+                    {
+
+                        var resultContent = await result.Content.ReadAsStringAsync();
+                        if (!string.IsNullOrEmpty(resultContent))
                         {
-                            foreach (QuizPackService quiz in quizes)
+                            var quizes = JsonConvert.DeserializeObject<List<QuizPackService>>(SecurityEncryption.DecryptDataRijndael(resultContent));
+                            // Returns true only when at least one pack was stored. A null list from
+                            // deserialization throws, and the catch then returns false.
+                            if (quizes.Count > 0)
                             {
-                                // Packs are inserted one by one. A failure partway leaves the
-                                // earlier packs stored, yet the method still returns false.
-                                await App.Database.InsertQuizPackAsync(quiz);
+                                foreach (QuizPackService quiz in quizes)
+                                {
+                                    // Packs are inserted one by one. A failure partway leaves the
+                                    // earlier packs stored, yet the method still returns false.
+                                    await App.Database.InsertQuizPackAsync(quiz);
+                                }
+                                return true;
                             }
-                            return true;
+                            else
+                            {
+                                return false;
+                            }
                         }
                         else
                         {
                             return false;
                         }
+
+
+
                     }
                     else
                     {
                         return false;
                     }
-
-
-
                 }
-                else
+                catch (Exception ex)
                 {
+                    Dictionary<string, string> attributes = new Dictionary<string, string>
+                            {
+                            {"CompetitionsData.QuizPack", "NotBackRequest" }
+                            };
+                    Crashes.TrackError(ex, attributes);
+
                     return false;
                 }
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> attributes = new Dictionary<string, string>
-                        {
-                        {"CompetitionsData.QuizPack", "NotBackRequest" }
-                        };
-                Crashes.TrackError(ex, attributes);
-
-                return false;
             }
         }
         #endregion
@@ -370,74 +379,76 @@ namespace TVCompetition.Services
             // should test TimeAnswer rather than check for null.
             var quizFinishUpdate = new QuizFinishUpdate();
 
-            HttpClient client = new HttpClient(new HttpClientHandler());
-            client.BaseAddress = new Uri(App.BackendUrl);
-            client.DefaultRequestHeaders.Authorization =
-                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
+            using (HttpClient client = new HttpClient(new HttpClientHandler()))
+            {
+                client.BaseAddress = new Uri(App.BackendUrl);
+                client.DefaultRequestHeaders.Authorization =
+                    new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
 
-            // Encryption runs outside the try, so a null UserName or an encryption error
-            // propagates to the caller.
-            string Id = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Id.ToString());
-            string UserRegisterId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.UserRegisterId.ToString());
-            string UserName = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.UserName);
-            string Score = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Score.ToString());
-            string LastActivityTime = null;
-            if (!string.IsNullOrEmpty(localUser.LastActivityTime))
-            {
-                LastActivityTime = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.LastActivityTime);
-            }
-            string CountCompetitionActivity = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.CountCompetitionActivity.ToString());
-            string LastQuizPackId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.LastQuizPackId.ToString());
-            string Rating = null;
-            if (!string.IsNullOrEmpty(localUser.Rating))
-            {
-                Rating = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Rating);
-            }
-            LocalUserEncrypt localUserEncrypt = new LocalUserEncrypt { Id = Id, UserRegisterId = UserRegisterId, UserName = UserName, Score = Score, LastActivityTime = LastActivityTime, CountCompetitionActivity = CountCompetitionActivity, LastQuizPackId = LastQuizPackId, Rating = Rating };
-            try
-            {
-                var stringContent = new StringContent(JsonConvert.SerializeObject(localUserEncrypt), Encoding.UTF8, "application/json");
-                var result = client.PostAsync("app/GetQuizPackUpdate/", stringContent).Result;
-                var statuscode = result.StatusCode.ToString();
-
-                if (statuscode == "Unauthorized")
+                // Encryption runs outside the try, so a null UserName or an encryption error
+                // propagates to the caller.
+                string Id = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Id.ToString());
+                string UserRegisterId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.UserRegisterId.ToString());
+                string UserName = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.UserName);
+                string Score = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Score.ToString());
+                string LastActivityTime = null;
+                if (!string.IsNullOrEmpty(localUser.LastActivityTime))
                 {
-                    // On Unauthorized the returned object has both TimeAnswer and Rating unset.
-                    return quizFinishUpdate;
+                    LastActivityTime = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.LastActivityTime);
                 }
-                else if (statuscode == "OK")
+                string CountCompetitionActivity = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.CountCompetitionActivity.ToString());
+                string LastQuizPackId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.LastQuizPackId.ToString());
+                string Rating = null;
+                if (!string.IsNullOrEmpty(localUser.Rating))
                 {
-                    var resultContent = await result.Content.ReadAsStringAsync();
+                    Rating = SecurityEncryption.EncryptDataRijndaelNoStaticKey(localUser.Rating);
+                }
+                LocalUserEncrypt localUserEncrypt = new LocalUserEncrypt { Id = Id, UserRegisterId = UserRegisterId, UserName = UserName, Score = Score, LastActivityTime = LastActivityTime, CountCompetitionActivity = CountCompetitionActivity, LastQuizPackId = LastQuizPackId, Rating = Rating };
+                try
+                {
+                    var stringContent = new StringContent(JsonConvert.SerializeObject(localUserEncrypt), Encoding.UTF8, "application/json");
+                    var result = await client.PostAsync("app/GetQuizPackUpdate/", stringContent);
+                    var statuscode = result.StatusCode.ToString();
 
-                    var quizeupdate = JsonConvert.DeserializeObject<QuizFinishUpdate>(SecurityEncryption.DecryptDataRijndael(resultContent));
-
-                    if (quizeupdate != null)
+                    if (statuscode == "Unauthorized")
                     {
-                        return quizeupdate;
+                        // On Unauthorized the returned object has both TimeAnswer and Rating unset.
+                        return quizFinishUpdate;
+                    }
+                    else if (statuscode == "OK")
+                    {
+                        var resultContent = await result.Content.ReadAsStringAsync();
+
+                        var quizeupdate = JsonConvert.DeserializeObject<QuizFinishUpdate>(SecurityEncryption.DecryptDataRijndael(resultContent));
+
+                        if (quizeupdate != null)
+                        {
+                            return quizeupdate;
+                        }
+                        else
+                        {
+                            quizFinishUpdate.TimeAnswer = null;
+                            return quizFinishUpdate;
+                        }
                     }
                     else
                     {
                         quizFinishUpdate.TimeAnswer = null;
                         return quizFinishUpdate;
                     }
+
+
                 }
-                else
+                catch (Exception ex)
                 {
+                    Dictionary<string, string> attributes = new Dictionary<string, string>
+                            {
+                            {"CompetitionsData.QuizPackUpdate", "NotBackRequest" }
+                            };
+                    Crashes.TrackError(ex, attributes);
                     quizFinishUpdate.TimeAnswer = null;
                     return quizFinishUpdate;
                 }
-
-
-            }
-            catch (Exception ex)
-            {
-                Dictionary<string, string> attributes = new Dictionary<string, string>
-                        {
-                        {"CompetitionsData.QuizPackUpdate", "NotBackRequest" }
-                        };
-                Crashes.TrackError(ex, attributes);
-                quizFinishUpdate.TimeAnswer = null;
-                return quizFinishUpdate;
             }
         }
         #endregion
@@ -459,7 +470,7 @@ namespace TVCompetition.Services
                     string name = SecurityEncryption.EncryptDataRijndaelNoStaticKey(_name);
                     NameUserClient _nameUserClient = new NameUserClient { name = name };
                     var stringContent = new StringContent(JsonConvert.SerializeObject(_nameUserClient), Encoding.UTF8, "application/json");
-                    var result = client.PostAsync("app/CheckUserClientName/", stringContent).Result;
+                    var result = await client.PostAsync("app/CheckUserClientName/", stringContent);
                     var statuscode = result.StatusCode.ToString();
 
                     var resultContent = SecurityEncryption.DecryptDataRijndael(await result.Content.ReadAsStringAsync());
@@ -503,7 +514,7 @@ namespace TVCompetition.Services
                     ApiUserMobile apiUserMobile = new ApiUserMobile { Mobile = _mobile };
                     var stringContent = new StringContent(JsonConvert.SerializeObject(apiUserMobile), Encoding.UTF8, "application/json");
 
-                    var result = client.PostAsync("app/ApiCheckRegisterUser/", stringContent).Result;
+                    var result = await client.PostAsync("app/ApiCheckRegisterUser/", stringContent);
                     var statuscode = result.StatusCode.ToString();
 
                     if (statuscode == "OK")
@@ -547,30 +558,32 @@ namespace TVCompetition.Services
         /// <returns></returns>
         public static async Task<int> GetCompetitionId()
         {
-            HttpClient client = new HttpClient(new HttpClientHandler());
-            client.BaseAddress = new Uri(App.BackendUrl);
-
-            try
+            using (HttpClient client = new HttpClient(new HttpClientHandler()))
             {
-                // The request posts an empty body, and the reply is plain JSON that is not
-                // encrypted.
-                StringContent stringContent = new StringContent("");
-                var result = client.PostAsync("app/CompetitionId", stringContent).Result;
-                var resultContent = await result.Content.ReadAsStringAsync();
+                client.BaseAddress = new Uri(App.BackendUrl);
 
-                var getId = JsonConvert.DeserializeObject<Competition>(resultContent);
-                // A null deserialization result throws here, which leads to a return of 0.
-                return Convert.ToInt32(getId.CompetitionId);
-            }
-            catch (Exception ex)
-            {
+                try
+                {
+                    // The request posts an empty body, and the reply is plain JSON that is not
+                    // encrypted.
+                    StringContent stringContent = new StringContent("");
+                    var result = await client.PostAsync("app/CompetitionId", stringContent);
+                    var resultContent = await result.Content.ReadAsStringAsync();
 
-                Dictionary<string, string> attributes = new Dictionary<string, string>
-                        {
-                        {"CompetitionsData.GetCompetitionId", "NotBackRequest" }
-                        };
-                Crashes.TrackError(ex, attributes);
-                return 0;
+                    var getId = JsonConvert.DeserializeObject<Competition>(resultContent);
+                    // A null deserialization result throws here, which leads to a return of 0.
+                    return Convert.ToInt32(getId.CompetitionId);
+                }
+                catch (Exception ex)
+                {
+
+                    Dictionary<string, string> attributes = new Dictionary<string, string>
+                            {
+                            {"CompetitionsData.GetCompetitionId", "NotBackRequest" }
+                            };
+                    Crashes.TrackError(ex, attributes);
+                    return 0;
+                }
             }
         }
         #endregion
@@ -584,36 +597,38 @@ namespace TVCompetition.Services
         {
             var myToken = await GetTokenRegister.GetTokenAsync();
 
-            HttpClient client = new HttpClient(new HttpClientHandler());
-            client.BaseAddress = new Uri(App.BackendUrl);
-            client.DefaultRequestHeaders.Authorization =
-                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
-            try
+            using (HttpClient client = new HttpClient(new HttpClientHandler()))
             {
-
-                // GetStringAsync throws on a non-success status, so that case also returns null
-                // through the catch.
-                var result = await client.GetStringAsync("app/BeforeStart");
-
-                // A blank body means there is no message, and null is returned.
-                if (string.IsNullOrWhiteSpace(result))
+                client.BaseAddress = new Uri(App.BackendUrl);
+                client.DefaultRequestHeaders.Authorization =
+                    new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", myToken);
+                try
                 {
+
+                    // GetStringAsync throws on a non-success status, so that case also returns null
+                    // through the catch.
+                    var result = await client.GetStringAsync("app/BeforeStart");
+
+                    // A blank body means there is no message, and null is returned.
+                    if (string.IsNullOrWhiteSpace(result))
+                    {
+                        return null;
+                    }
+                    else
+                    {
+                        return JsonConvert.DeserializeObject<PageBeforeStartComp>(SecurityEncryption.DecryptDataRijndael(result));
+                    }
+                }
+                catch (Exception ex)
+                {
+
+                    Dictionary<string, string> attributes = new Dictionary<string, string>
+                                {
+                                {"CompetitionsData.PageBeforeStart", "NotBackRequest" }
+                                };
+                    Crashes.TrackError(ex, attributes);
                     return null;
                 }
-                else
-                {
-                    return JsonConvert.DeserializeObject<PageBeforeStartComp>(SecurityEncryption.DecryptDataRijndael(result));
-                }
-            }
-            catch (Exception ex)
-            {
-
-                Dictionary<string, string> attributes = new Dictionary<string, string>
-                            {
-                            {"CompetitionsData.PageBeforeStart", "NotBackRequest" }
-                            };
-                Crashes.TrackError(ex, attributes);
-                return null;
             }
 
 
@@ -640,7 +655,7 @@ namespace TVCompetition.Services
                     string _mobile = SecurityEncryption.EncryptDataRijndaelNoStaticKey(mobile);
                     MobileViewModel mobilemodel = new MobileViewModel { mobilenum = _mobile };
                     var stringContent = new StringContent(JsonConvert.SerializeObject(mobilemodel), Encoding.UTF8, "application/json");
-                    var result = client.PostAsync("AppUser/SmsCode/", stringContent).Result;
+                    var result = await client.PostAsync("AppUser/SmsCode/", stringContent);
                     var statuscode = result.StatusCode.ToString();
                     string codeResult = SecurityEncryption.DecryptDataRijndael(await result.Content.ReadAsStringAsync());
                     checkcode = Convert.ToBoolean(codeResult);
@@ -668,41 +683,43 @@ namespace TVCompetition.Services
         /// <returns></returns>
         public static async Task<int> QuizAnswer(QuizeAnswer quizeAnswer)
         {
-            HttpClient client = new HttpClient(new HttpClientHandler());
-            client.BaseAddress = new Uri(App.BackendUrl);
-            // Only the question id is sent, encrypted. TrueAnswerId is set to null on purpose.
-            string quiz = SecurityEncryption.EncryptDataRijndaelNoStaticKey(quizeAnswer.QuizQuiestionId);
-            QuizeAnswer newquizeAnswer = new QuizeAnswer { QuizQuiestionId = quiz, TrueAnswerId = null };
-            try
+            using (HttpClient client = new HttpClient(new HttpClientHandler()))
             {
-                var stringContent = new StringContent(JsonConvert.SerializeObject(newquizeAnswer), Encoding.UTF8, "application/json");
-                var result = client.PostAsync("app/QuizTrueAnswer/", stringContent).Result;
-                var statuscode = result.StatusCode.ToString();
+                client.BaseAddress = new Uri(App.BackendUrl);
+                // Only the question id is sent, encrypted. TrueAnswerId is set to null on purpose.
+                string quiz = SecurityEncryption.EncryptDataRijndaelNoStaticKey(quizeAnswer.QuizQuiestionId);
+                QuizeAnswer newquizeAnswer = new QuizeAnswer { QuizQuiestionId = quiz, TrueAnswerId = null };
+                try
+                {
+                    var stringContent = new StringContent(JsonConvert.SerializeObject(newquizeAnswer), Encoding.UTF8, "application/json");
+                    var result = await client.PostAsync("app/QuizTrueAnswer/", stringContent);
+                    var statuscode = result.StatusCode.ToString();
 
-                if (statuscode == "Unauthorized")
+                    if (statuscode == "Unauthorized")
+                    {
+                        return 0;
+                    }
+                    else if (statuscode == "OK")
+                    {
+                        // On OK the decrypted body is parsed as an int. Every other outcome returns 0.
+                        return Convert.ToInt32(SecurityEncryption.DecryptDataRijndael(await result.Content.ReadAsStringAsync()));
+                    }
+                    else
+                    {
+                        return 0;
+                    }
+                }
+                catch (Exception ex)
                 {
+                    // The crash tag uses the SendCodeCheck label, so errors from this method are filed
+                    // under that name.
+                    Dictionary<string, string> attributes = new Dictionary<string, string>
+                            {
+                            {"CompetitionsData.SendCodeCheck", "NotBackRequest" }
+                            };
+                    Crashes.TrackError(ex, attributes);
                     return 0;
                 }
-                else if (statuscode == "OK")
-                {
-                    // On OK the decrypted body is parsed as an int. Every other outcome returns 0.
-                    return Convert.ToInt32(SecurityEncryption.DecryptDataRijndael(await result.Content.ReadAsStringAsync()));
-                }
-                else
-                {
-                    return 0;
-                }
-            }
-            catch (Exception ex)
-            {
-                // The crash tag uses the SendCodeCheck label, so errors from this method are filed
-                // under that name.
-                Dictionary<string, string> attributes = new Dictionary<string, string>
-                        {
-                        {"CompetitionsData.SendCodeCheck", "NotBackRequest" }
-                        };
-                Crashes.TrackError(ex, attributes);
-                return 0;
             }
         }
         #endregion

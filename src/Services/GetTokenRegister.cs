@@ -21,16 +21,18 @@ namespace TVCompetition.Services
         {
             try
             {
-                HttpClient client = new HttpClient(new HttpClientHandler());
-                client.BaseAddress = new Uri(App.BackendUrl);
-                var request = Guid.NewGuid().ToString();
-                var newrequest = Helper.SecurityEncryption.EncryptDataRijndael(request);
-                TokenRegister tokenRegister = new TokenRegister { data = newrequest };
-                StringContent stringContent = new StringContent(JsonConvert.SerializeObject(tokenRegister), Encoding.UTF8, "application/json");
-                // .Result blocks while the request completes. Only reading the body is awaited.
-                var result = client.PostAsync("Token/TokenRegister/", stringContent).Result.Content.ReadAsStringAsync();
-                // The response is a JSON-encoded string and is deserialized to get the raw token.
-                return JsonConvert.DeserializeObject<string>(await result);
+                using (HttpClient client = new HttpClient(new HttpClientHandler()))
+                {
+                    client.BaseAddress = new Uri(App.BackendUrl);
+                    var request = Guid.NewGuid().ToString();
+                    var newrequest = Helper.SecurityEncryption.EncryptDataRijndael(request);
+                    TokenRegister tokenRegister = new TokenRegister { data = newrequest };
+                    StringContent stringContent = new StringContent(JsonConvert.SerializeObject(tokenRegister), Encoding.UTF8, "application/json");
+                    // The request is awaited, then the body is read.
+                    var result = (await client.PostAsync("Token/TokenRegister/", stringContent)).Content.ReadAsStringAsync();
+                    // The response is a JSON-encoded string and is deserialized to get the raw token.
+                    return JsonConvert.DeserializeObject<string>(await result);
+                }
             }
             catch (Exception ex)
             {
