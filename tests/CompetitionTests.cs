@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
 using TVCompetition.Models;
@@ -38,6 +39,11 @@ namespace TVCompetition.Tests
             phone.Send("tap StartTv");
             var screen = phone.WaitFor("label: مسابقه امشب ساعت ۲۱");
             Assert.Contains("label: برنامه را باز نگه دارید تا با شروع مسابقه وارد بازی شوید", screen);
+            // Back from the waiting page checks again for a running competition.
+            var back = phone.Mark;
+            phone.Send("back");
+            phone.WaitForLine("== CheckTVCompStart", back);
+            phone.WaitForLine("== BeforStartCompetitions", back);
             phone.Send("tap BackBtnProfile");
             phone.WaitFor("== UserProfile");
 
@@ -99,6 +105,13 @@ namespace TVCompetition.Tests
 
             server.EditShow(show => show["Running"] = false);
             Assert.Contains("label: 30", phone.WaitFor("== UserProfile", 20));
+
+            // With the server gone, the failed start check is reported and the app goes on.
+            mark = phone.Mark;
+            server.Dispose();
+            phone.Send("tap StartTv");
+            phone.WaitForLine("appcenter: error CheckTVCompStart.LoadingTVToggle_Toggled=NotBackRequest: HttpRequestException", mark);
+            Assert.False(phone.Ends(1));
         }
 
         [Fact]
@@ -123,6 +136,13 @@ namespace TVCompetition.Tests
             phone.WaitFor("label: برنده مرحله اول چه کسی خواهد بود؟");
             phone.Send("tap btn1");
             phone.WaitFor("label: بیا با هم بازی کنیم");
+
+            // A poll the server fails is reported, and polling goes on.
+            var showText = File.ReadAllText(server.ShowFile);
+            mark = phone.Mark;
+            File.WriteAllText(server.ShowFile, "{");
+            phone.WaitForLine("appcenter: error CompetitionsPlaying.ServiceLoop=NotBackRequest: HttpRequestException", mark, 20);
+            File.WriteAllText(server.ShowFile, showText);
 
             server.EditShow(show => show["Running"] = false);
             Assert.Contains("label: 5", phone.WaitFor("== UserProfile", 20));

@@ -15,6 +15,7 @@ namespace TVCompetition.Views
 	{
         public bool IsConnected => Connectivity.NetworkAccess == NetworkAccess.Internet;
         private bool _isTimerStartCompetitions = true;
+        private bool _isTimerRunning;
         public BeforStartCompetitions ()
         {
             InitializeComponent();
@@ -34,6 +35,8 @@ namespace TVCompetition.Views
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            // The flag is set again on every appearance, because leaving the page clears it.
+            _isTimerStartCompetitions = true;
             if (IsConnected)
             {
                 try
@@ -69,6 +72,13 @@ namespace TVCompetition.Views
         }
         public async Task ServiceLoop()
         {
+            // A timer still running from an earlier appearance goes on polling, so no second one
+            // starts beside it.
+            if (_isTimerRunning)
+            {
+                return;
+            }
+            _isTimerRunning = true;
             // Fires every 10 seconds, starting 10 seconds after the call; ServiceLoop itself
             // returns right away.
             Device.StartTimer(new TimeSpan(0, 0, 10), () =>
@@ -79,33 +89,41 @@ namespace TVCompetition.Views
                     var client = new HttpClient(handler);
                     client.BaseAddress = new Uri(App.BackendUrl);
                     // StartNew with an async lambda returns at the first await, so the exception
-                    // handler below never sees failures from GetStringAsync.
+                    // handler below never sees failures from GetStringAsync; the continuation
+                    // after the task reports them.
                     var task = Task.Factory.StartNew(async () =>
                     {
-                        if (_isTimerStartCompetitions)
+                        using (client)
                         {
-                            var response = await client.GetStringAsync("app/ServiceLoop");
-
-                            // Any non-blank reply from the server means play has begun; an empty
-                            // or whitespace body keeps polling.
-                            if (string.IsNullOrWhiteSpace(response) == false)
+                            if (_isTimerStartCompetitions)
                             {
-                                Device.BeginInvokeOnMainThread(() =>
-                                {
-                                    // Clearing the flag here on the main thread stops both further
-                                    // ticks and any task still waiting, so Intro is pushed once
-                                    // per start.
-                                    _isTimerStartCompetitions = false;
-                                    Navigation.PushAsync(new Intro());
-                                });
+                                var response = await client.GetStringAsync("app/ServiceLoop");
 
+                                // Any non-blank reply from the server means play has begun; an empty
+                                // or whitespace body keeps polling.
+                                if (string.IsNullOrWhiteSpace(response) == false)
+                                {
+                                    Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        // Clearing the flag here on the main thread stops both further
+                                        // ticks and any task still waiting, so Intro is pushed once
+                                        // per start.
+                                        _isTimerStartCompetitions = false;
+                                        Navigation.PushAsync(new Intro());
+                                    });
+
+                                }
                             }
                         }
-                    });
+                    }).Unwrap();
+                    task.ContinueWith(t => Crashes.TrackError(t.Exception.InnerException, new System.Collections.Generic.Dictionary<string, string>
+                    {
+                        {"BeforStartCompetitions.ServiceLoop", "NotBackRequest"}
+                    }), TaskContinuationOptions.OnlyOnFaulted);
                     // The returned bool decides whether Device.StartTimer fires again; the async
                     // task above has not finished yet, so a request that sees the start only stops
                     // the timer one tick later.
-                    return _isTimerStartCompetitions;
+                    return _isTimerRunning = _isTimerStartCompetitions;
                 }
                 catch (Exception ex)
                 {
@@ -116,7 +134,7 @@ namespace TVCompetition.Views
                     Crashes.TrackError(ex, attributes);
                 }
 
-                return _isTimerStartCompetitions;
+                return _isTimerRunning = _isTimerStartCompetitions;
             });
         }
 

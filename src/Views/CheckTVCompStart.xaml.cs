@@ -37,6 +37,9 @@ namespace TVCompetition.Views
                 {
                     Device.BeginInvokeOnMainThread(async () =>
                     {
+                        // Off first, so that the switch changes and the check runs again each
+                        // time the page comes back into view.
+                        LoadingTVToggle.IsToggled = false;
                         LoadingTVToggle.IsToggled = true;
                     });
                 }
@@ -78,94 +81,111 @@ namespace TVCompetition.Views
         /// </summary>
         private async void LoadingTVToggle_Toggled(object sender, ToggledEventArgs e)
         {
-            if (IsConnected)
+            // Only the switch turning on starts a check; the reset to false lands here too and
+            // must do nothing.
+            if (!e.Value)
             {
-                string changed = null;
-                using (var client = new HttpClient(new HttpClientHandler()))
+                return;
+            }
+            try
+            {
+                if (IsConnected)
                 {
-                    client.BaseAddress = new Uri(App.BackendUrl);
-                    changed = await client.GetStringAsync("app/GetCheckStart");
-                }
+                    string changed = null;
+                    using (var client = new HttpClient(new HttpClientHandler()))
+                    {
+                        client.BaseAddress = new Uri(App.BackendUrl);
+                        changed = await client.GetStringAsync("app/GetCheckStart");
+                    }
 
-                // An empty or null response means no competition is running, so the waiting page
-                // is shown and no local data is touched.
-                if (string.IsNullOrEmpty(changed))
-                {
-                    await Navigation.PushAsync(new BeforStartCompetitions());
+                    // An empty or null response means no competition is running, so the waiting page
+                    // is shown and no local data is touched.
+                    if (string.IsNullOrEmpty(changed))
+                    {
+                        await Navigation.PushAsync(new BeforStartCompetitions());
+                    }
+                    else
+                    {
+                        // The response body is encrypted; it must be decrypted before the JSON can be
+                        // read into ApiCacheData.
+                        var json = SecurityEncryption.DecryptDataRijndael(changed);
+                        var apicache = JsonConvert.DeserializeObject<ApiCacheData>(json);
+
+                        // Every table is cleared before the competition and its contestants are
+                        // inserted, so only the competition just received remains locally.
+                        App.Database.DeleteAllTable();
+
+                        await App.Database.InsertCompetitionAsync(apicache.CompetitionsId);
+                        await App.Database.InsertChangeFollowerServer(apicache.ChangeFollower);
+
+                        // Blocks this thread until the database query completes; the rest of the
+                        // handler awaits normally, so this is the one synchronous wait in the flow.
+                        var hc = Task.Run(async () => await App.Database.GetHistoryChangeFollower()).Result;
+
+                        // With no stored history, or history for a different competition, a fresh
+                        // record is saved with the server's follower count plus one; e.g. a server
+                        // value of 4 is stored as 5. When the stored competition matches, the existing
+                        // history is kept.
+                        if (hc == null)
+                        {
+                            HistoryChangeFollower cf = new HistoryChangeFollower
+                            {
+                                CompetitionsId = apicache.CompetitionsId,
+                                ChangeFollwer = apicache.ChangeFollower + 1
+                            };
+
+                            App.Database.DeleteConfigurationFollower();
+                            await App.Database.SaveHistoryChange(cf, true);
+                        }
+                        else if (hc.CompetitionsId != apicache.CompetitionsId)
+                        {
+                            App.Database.DeleteHistoryChangeFollower();
+                            App.Database.DeleteConfigurationFollower();
+
+                            HistoryChangeFollower cf = new HistoryChangeFollower
+                            {
+                                CompetitionsId = apicache.CompetitionsId,
+                                ChangeFollwer = apicache.ChangeFollower + 1
+                            };
+                            await App.Database.SaveHistoryChange(cf, true);
+                        }
+
+                        // Only the contestant fields the server sends are copied; first name, winner
+                        // and loser images and description are left null.
+                        foreach (var ch in apicache.ApiCacheDataUsers)
+                        {
+                            CompetitionUser user = new CompetitionUser
+                            {
+                                CompetitionUserId = ch.CompetitionUserId,
+                                FirstName = null,
+                                LastName = ch.LastName,
+                                ImgUrlStart = ch.ImgUrlStart,
+                                ImgUrlloser = null,
+                                ImgUrlwinner = null,
+                                Description = null,
+                                VideoUrl = ch.VideoUrl,
+                                ImgInformation = ch.ImgInformation
+                            };
+                            await App.Database.InsertCompetitionUsersAsync(user);
+
+                        }
+
+
+                        await Navigation.PushAsync(new Competitions());
+                    }
                 }
                 else
                 {
-                    // The response body is encrypted; it must be decrypted before the JSON can be
-                    // read into ApiCacheData.
-                    var json = SecurityEncryption.DecryptDataRijndael(changed);
-                    var apicache = JsonConvert.DeserializeObject<ApiCacheData>(json);
-
-                    // Every table is cleared before the competition and its contestants are
-                    // inserted, so only the competition just received remains locally.
-                    App.Database.DeleteAllTable();
-
-                    await App.Database.InsertCompetitionAsync(apicache.CompetitionsId);
-                    await App.Database.InsertChangeFollowerServer(apicache.ChangeFollower);
-
-                    // Blocks this thread until the database query completes; the rest of the
-                    // handler awaits normally, so this is the one synchronous wait in the flow.
-                    var hc = Task.Run(async () => await App.Database.GetHistoryChangeFollower()).Result;
-
-                    // With no stored history, or history for a different competition, a fresh
-                    // record is saved with the server's follower count plus one; e.g. a server
-                    // value of 4 is stored as 5. When the stored competition matches, the existing
-                    // history is kept.
-                    if (hc == null)
-                    {
-                        HistoryChangeFollower cf = new HistoryChangeFollower
-                        {
-                            CompetitionsId = apicache.CompetitionsId,
-                            ChangeFollwer = apicache.ChangeFollower + 1
-                        };
-
-                        App.Database.DeleteConfigurationFollower();
-                        await App.Database.SaveHistoryChange(cf, true);
-                    }
-                    else if (hc.CompetitionsId != apicache.CompetitionsId)
-                    {
-                        App.Database.DeleteHistoryChangeFollower();
-                        App.Database.DeleteConfigurationFollower();
-
-                        HistoryChangeFollower cf = new HistoryChangeFollower
-                        {
-                            CompetitionsId = apicache.CompetitionsId,
-                            ChangeFollwer = apicache.ChangeFollower + 1
-                        };
-                        await App.Database.SaveHistoryChange(cf, true);
-                    }
-
-                    // Only the contestant fields the server sends are copied; first name, winner
-                    // and loser images and description are left null.
-                    foreach (var ch in apicache.ApiCacheDataUsers)
-                    {
-                        CompetitionUser user = new CompetitionUser
-                        {
-                            CompetitionUserId = ch.CompetitionUserId,
-                            FirstName = null,
-                            LastName = ch.LastName,
-                            ImgUrlStart = ch.ImgUrlStart,
-                            ImgUrlloser = null,
-                            ImgUrlwinner = null,
-                            Description = null,
-                            VideoUrl = ch.VideoUrl,
-                            ImgInformation = ch.ImgInformation
-                        };
-                        await App.Database.InsertCompetitionUsersAsync(user);
-
-                    }
-
-
-                    await Navigation.PushAsync(new Competitions());
+                    await Navigation.PushAsync(new InternetAccess());
                 }
             }
-            else
+            catch (Exception ex)
             {
-                await Navigation.PushAsync(new InternetAccess());
+                var properties = new Dictionary<string, string>
+                {
+                    {"CheckTVCompStart.LoadingTVToggle_Toggled", "NotBackRequest"}
+                };
+                Crashes.TrackError(ex, properties);
             }
         }
     }

@@ -173,12 +173,14 @@ namespace TVCompetition.Views {
 
 
                 HttpClientHandler handler = new HttpClientHandler();
-                var client = new HttpClient(handler);
-                client.BaseAddress = new Uri(App.BackendUrl);
+                string ServiceLoopBD;
+                using (var client = new HttpClient(handler)) {
+                    client.BaseAddress = new Uri(App.BackendUrl);
 
-                // The response body is an encrypted string. It must be decrypted before it can be
-                // parsed as JSON.
-                var ServiceLoopBD = Task.Run(async () => await client.GetStringAsync($"app/ServiceLoop")).Result;
+                    // The response body is an encrypted string. It must be decrypted before it can be
+                    // parsed as JSON.
+                    ServiceLoopBD = await client.GetStringAsync($"app/ServiceLoop");
+                }
                 ServiceLoopBD = SecurityEncryption.DecryptDataRijndael(ServiceLoopBD);
                 ServiceLoopData dataLight = new ServiceLoopData();
                 dataLight = JsonConvert.DeserializeObject<ServiceLoopData>(ServiceLoopBD);
@@ -194,10 +196,10 @@ namespace TVCompetition.Views {
                                 Touch1.IsEnabled = true;
                             }
                         } else {
-                            // The red border and disabling apply only while the tap is still
-                            // enabled. A contestant already disabled keeps whatever border it has.
+                            // With every light off, the border turns red, also for a contestant
+                            // that a tap has already disabled.
+                            ImgComp1.BorderColor = Color.Red;
                             if(Touch1.IsEnabled) {
-                                ImgComp1.BorderColor = Color.Red;
                                 Touch1.IsEnabled = false;
                             }
 
@@ -210,8 +212,8 @@ namespace TVCompetition.Views {
                                 Touch2.IsEnabled = true;
                             }
                         } else {
+                            ImgComp2.BorderColor = Color.Red;
                             if(Touch2.IsEnabled) {
-                                ImgComp2.BorderColor = Color.Red;
                                 Touch2.IsEnabled = false;
                             }
 
@@ -223,8 +225,8 @@ namespace TVCompetition.Views {
                                 Touch3.IsEnabled = true;
                             }
                         } else {
+                            ImgComp3.BorderColor = Color.Red;
                             if(Touch3.IsEnabled) {
-                                ImgComp3.BorderColor = Color.Red;
                                 Touch3.IsEnabled = false;
                             }
                         }
@@ -235,8 +237,8 @@ namespace TVCompetition.Views {
                                 Touch4.IsEnabled = true;
                             }
                         } else {
+                            ImgComp4.BorderColor = Color.Red;
                             if(Touch4.IsEnabled) {
-                                ImgComp4.BorderColor = Color.Red;
                                 Touch4.IsEnabled = false;
                             }
                         }
@@ -247,8 +249,8 @@ namespace TVCompetition.Views {
                                 Touch5.IsEnabled = true;
                             }
                         } else {
+                            ImgComp5.BorderColor = Color.Red;
                             if(Touch5.IsEnabled) {
-                                ImgComp5.BorderColor = Color.Red;
                                 Touch5.IsEnabled = false;
                             }
 
@@ -260,8 +262,8 @@ namespace TVCompetition.Views {
                                 Touch6.IsEnabled = true;
                             }
                         } else {
+                            ImgComp6.BorderColor = Color.Red;
                             if(Touch6.IsEnabled) {
-                                ImgComp6.BorderColor = Color.Red;
                                 Touch6.IsEnabled = false;
                             }
 

@@ -45,9 +45,8 @@ namespace TVCompetition.Views
                     var temp = GetCompetitionAsync.Score;
                     var temp2 = GetCompetitionAsync.CountCompetitionActivity; ;
                     GetCompetitionAsync.Score = temp + 10;
-                    // The activity count is set to 1, not incremented, so it records that the
-                    // player took part rather than how many times.
-                    GetCompetitionAsync.CountCompetitionActivity = 1;
+                    // Each answer counts as one more activity.
+                    GetCompetitionAsync.CountCompetitionActivity = temp2 + 1;
 
                     // تحیه تاریخ فعالیت
                     PersianCalendar pc = new PersianCalendar();
@@ -68,7 +67,7 @@ namespace TVCompetition.Views
                     var temp = GetCompetitionAsync.Score;
                     var temp2 = GetCompetitionAsync.CountCompetitionActivity; ;
                     GetCompetitionAsync.Score = temp - 10;
-                    GetCompetitionAsync.CountCompetitionActivity = 1;
+                    GetCompetitionAsync.CountCompetitionActivity = temp2 + 1;
 
                     // تحیه تاریخ فعالیت
                     PersianCalendar pc = new PersianCalendar();

@@ -36,7 +36,7 @@ namespace TVCompetition.Views
                 // The async lambda runs on a worker thread, so every control change below goes
                 // through BeginInvokeOnMainThread. The try/catch around this call only covers the
                 // id conversions and starting the task. Exceptions thrown after the first await
-                // stay inside the returned task and never reach this catch.
+                // stay inside the returned task; the continuation after it reports them.
                 System.Threading.Tasks.Task.Factory.StartNew(async () =>
                 {
 
@@ -458,7 +458,10 @@ namespace TVCompetition.Views
                     }
 
 
-                });
+                }).Unwrap().ContinueWith(t => Crashes.TrackError(t.Exception.InnerException, new Dictionary<string, string>
+                {
+                    { "CompetitionsPlaying.ServiceLoop", "NotBackRequest" }
+                }), TaskContinuationOptions.OnlyOnFaulted);
                 // This returns right after the task is queued, so the value is the flag as it was
                 // on entry, not the result of this poll. A poll that clears the flag only shows up
                 // on the next call.

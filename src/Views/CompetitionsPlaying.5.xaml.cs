@@ -22,6 +22,13 @@ namespace TVCompetition.Views
         /// </summary>
         public async Task ServiceLoop()
         {
+            // A timer still running from an earlier appearance goes on polling, so no second one
+            // starts beside it.
+            if (_isTimerRunning)
+            {
+                return;
+            }
+            _isTimerRunning = true;
             CompetitionsPlaying competitionsPlaying = this;
             // Device.StartTimer runs the callback on the main thread and keeps repeating
             // while it returns true. Every exit path returns _isTimerStart, so clearing
@@ -41,11 +48,11 @@ namespace TVCompetition.Views
                     int userid4 = Convert.ToInt32(competitionsPlaying.Touch4.CommandParameter);
                     int userid5 = Convert.ToInt32(competitionsPlaying.Touch5.CommandParameter);
                     int userid6 = Convert.ToInt32(competitionsPlaying.Touch6.CommandParameter);
-                    // StartNew with an async delegate returns a Task<Task> that nobody
-                    // awaits. Anything thrown after the first await inside it, such as a
-                    // failed request, a decrypt error or bad JSON, surfaces on that inner
-                    // task and never reaches the catch below. The timer callback returns
-                    // without waiting for the request.
+                    // StartNew with an async delegate returns a Task<Task>. Anything thrown
+                    // after the first await inside it, such as a failed request, a decrypt
+                    // error or bad JSON, surfaces on that inner task and never reaches the
+                    // catch below; the continuation after it reports them. The timer
+                    // callback returns without waiting for the request.
                     Task.Factory.StartNew(async delegate
                     {
                         // The flag is checked again here because it can be cleared between
@@ -342,10 +349,10 @@ namespace TVCompetition.Views
                                 });
                             }
                         }
-                    });
+                    }).Unwrap().ContinueWith(t => Microsoft.AppCenter.Crashes.Crashes.TrackError(t.Exception.InnerException, new Dictionary<string, string>() { { "CompetitionsPlaying.ServiceLoop", "NotBackRequest" } }), TaskContinuationOptions.OnlyOnFaulted);
                     // This return value decides whether the timer fires again in seven
                     // seconds.
-                    return competitionsPlaying._isTimerStart;
+                    return competitionsPlaying._isTimerRunning = competitionsPlaying._isTimerStart;
                 }
                 catch (Exception ex)
                 {
@@ -356,7 +363,7 @@ namespace TVCompetition.Views
                     Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, (IDictionary<string, string>)dictionary);
                     // Polling keeps going after a reported error, as long as the flag is
                     // still set.
-                    return competitionsPlaying._isTimerStart;
+                    return competitionsPlaying._isTimerRunning = competitionsPlaying._isTimerStart;
                 }
             });
         }

@@ -25,6 +25,7 @@ namespace TVCompetition.Views
         /// </summary>
         public bool IsConnected => Connectivity.NetworkAccess == NetworkAccess.Internet;
         bool _isTimerStart = true;
+        bool _isTimerRunning;
         /// <summary>
         /// This field is declared but not read or written anywhere in this class.
         /// </summary>
@@ -54,15 +55,12 @@ namespace TVCompetition.Views
                 {
                     PlayingTVAppViewModel TVAppLocal = new PlayingTVAppViewModel();
                     TVAppLocal = App.Database.GetCmpetitionsPlayingViewModel();
-                    // This loop re-reads the local database until CompetitionConfiguration is
-                    // present, with no delay and no limit. If the row never arrives, the page
-                    // stays in this loop.
+                    // The local database is read once more when CompetitionConfiguration is
+                    // missing. If it is still missing, the follower lookup below throws and the
+                    // catch reports it, rather than the page holding the main thread.
                     if (TVAppLocal.CompetitionConfiguration == null)
                     {
-                        do
-                        {
-                            TVAppLocal = App.Database.GetCmpetitionsPlayingViewModel();
-                        } while (TVAppLocal.CompetitionConfiguration == null);
+                        TVAppLocal = App.Database.GetCmpetitionsPlayingViewModel();
                     }
                     CompetitionConfiguration CompetitionConfigurationLocal = TVAppLocal.CompetitionConfiguration;
                     List<CompetitionUser> CompetitionUsersListLocal = TVAppLocal.CompetitionUsersList;
@@ -203,9 +201,8 @@ namespace TVCompetition.Views
                     int CountScoreLocal = (int)CountScore.Score;
                     int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
                     CountScore.Score = CountScoreLocal + 10;
-                    // CountCompetitionActivity is set to 1 rather than increased, and the value
-                    // read above is not used afterwards.
-                    CountScore.CountCompetitionActivity = 1;
+                    // Each answer counts as one more activity.
+                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     // The date is stored as Persian-calendar year/month/day without zero padding,
@@ -220,7 +217,7 @@ namespace TVCompetition.Views
                     int CountScoreLocal = (int)CountScore.Score;
                     int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
                     CountScore.Score = CountScoreLocal - 10;
-                    CountScore.CountCompetitionActivity = 1;
+                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
@@ -280,7 +277,7 @@ namespace TVCompetition.Views
                     int CountScoreLocal = (int)CountScore.Score;
                     int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
                     CountScore.Score = CountScoreLocal + 10;
-                    CountScore.CountCompetitionActivity = 1;
+                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
@@ -293,7 +290,7 @@ namespace TVCompetition.Views
                     int CountScoreLocal = (int)CountScore.Score;
                     int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
                     CountScore.Score = CountScoreLocal - 10;
-                    CountScore.CountCompetitionActivity = 1;
+                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
@@ -346,7 +343,7 @@ namespace TVCompetition.Views
                     int CountScoreLocal = (int)CountScore.Score;
                     int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
                     CountScore.Score = CountScoreLocal + 10;
-                    CountScore.CountCompetitionActivity = 1;
+                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
@@ -359,7 +356,7 @@ namespace TVCompetition.Views
                     int CountScoreLocal = (int)CountScore.Score;
                     int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
                     CountScore.Score = CountScoreLocal - 10;
-                    CountScore.CountCompetitionActivity = 1;
+                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));

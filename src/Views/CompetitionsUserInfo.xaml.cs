@@ -35,15 +35,15 @@ namespace TVCompetition.Views
                 try
                 {
                     ChangeFollower _changeServer = Task.Run(async () => await App.Database.GetChangeFollower()).Result;
-                    // Retries until a row exists. The page does not go on past this point while
-                    // the table is empty.
-                    while (_changeServer == null)
+                    // Reads once more when no row exists yet. An empty table then ends in the catch
+                    // below, with the button left disabled, rather than holding the page.
+                    if (_changeServer == null)
                     {
                         _changeServer = Task.Run(async () => await App.Database.GetChangeFollower()).Result;
                     }
 
                     HistoryChangeFollower _historyChange = Task.Run(async () => await App.Database.GetHistoryChangeFollower()).Result;
-                    while (_historyChange == null)
+                    if (_historyChange == null)
                     {
                         _historyChange = Task.Run(async () => await App.Database.GetHistoryChangeFollower()).Result;
                     }
@@ -78,15 +78,15 @@ namespace TVCompetition.Views
                 #region فیلم و جزئیات پادشاه و ملکه
                 try
                 {
-                    // On arrival, the BindingContext holds the contestant id. Line 84 replaces it
+                    // On arrival, the BindingContext holds the contestant id. It is replaced below
                     // with the full record so that the FullName and ImgInformation bindings in the
-                    // XAML resolve.
+                    // XAML resolve; a later appearance takes the id from that record.
                     var QueenId = this.BindingContext;
-                    int Queen = System.Convert.ToInt32(QueenId);
+                    int Queen = QueenId is CompetitionUser shown ? shown.CompetitionUserId : System.Convert.ToInt32(QueenId);
                     CompetitionUser obj = new CompetitionUser();
 
                     obj = Task.Run(async () => await App.Database.GetCompetitionUserSingleAsync(Queen)).Result;
-                    while (obj == null)
+                    if (obj == null)
                     {
                         obj = Task.Run(async () => await App.Database.GetCompetitionUserSingleAsync(Queen)).Result;
                     }
