@@ -48,9 +48,9 @@ namespace TVCompetition.Views
 
                             //Execute POST Http Request
                             var content = new StringContent("");
-                            // Blocks on the result instead of awaiting; any failure here is
-                            // swallowed by the inner catch and leaves getver at "0".
-                            var httpResponse = client.PostAsync("app/GetVersianApp/", content).Result;
+                            // Any failure here is reported by the inner catch and leaves getver
+                            // at "0".
+                            var httpResponse = await client.PostAsync("app/GetVersianApp/", content);
 
                             //Retrieve Response As Json String
                             if (httpResponse.StatusCode.ToString() == "OK")
@@ -63,9 +63,9 @@ namespace TVCompetition.Views
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        
+                        Crashes.TrackError(ex, new Dictionary<string, string> { { "Intro.OnAppearing.GetVersianApp", "NotBackRequest" } });
                     }
 
                 //Check Version App
@@ -90,8 +90,9 @@ namespace TVCompetition.Views
                             await Navigation.PushAsync(new UserProfile());
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Crashes.TrackError(ex, new Dictionary<string, string> { { "Intro.OnAppearing.LocalUser", "NotBackRequest" } });
                     }
                 }
                 }

@@ -47,14 +47,15 @@ namespace TVCompetition.Views
         /// </summary>
         private async void LoadingToggle_Toggled(object sender, ToggledEventArgs e)
         {
+            // Turning the switch off after a refusal raises Toggled too, and must not ask again.
+            if (!e.Value)
+            {
+                return;
+            }
             if (IsConnected)
             {
                 string _token = await GetTokenRegister.GetTokenAsync();
-                var task = Task.Run(async () =>
-                {
-                    return await CompetitionsData.QuizPack(_token);
-                });
-                bool check = task.Result;
+                bool check = await CompetitionsData.QuizPack(_token);
                 // A false result is treated as the daily answer limit being reached.
                 if (check)
                 {

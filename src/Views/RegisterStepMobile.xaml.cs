@@ -218,9 +218,10 @@ namespace TVCompetition.Views
                     };
                 Crashes.TrackError(ex, diction);
 
-                // After a failure only the button is re-enabled, so the activity indicator stays
-                // visible until OnAppearing runs again.
                 NextPhonePage.IsEnabled = true;
+                activity.IsRunning = false;
+                activity.IsEnabled = false;
+                activity.IsVisible = false;
             }
         }
     }

@@ -149,7 +149,7 @@ namespace TVCompetition.Views
                     else
                     {
                         await LoadingActiveStop();
-                        _apiUserRegister.Name = YourName.Text;
+                        _apiUserRegister.Name = _name;
                         await Navigation.PushAsync(new RegisterStepProvince { BindingContext = _apiUserRegister });
                     }
                 }
