@@ -18,7 +18,7 @@ namespace TVCompetition.Views
 {
     public partial class CompetitionsPlaying : ContentPage
     {
-        bool ia()
+        bool PollServiceLoop()
         {
 
             try

@@ -29,7 +29,6 @@ namespace TVCompetition.Views
                 return;
             }
             _isTimerRunning = true;
-            CompetitionsPlaying competitionsPlaying = this;
             // Device.StartTimer runs the callback on the main thread and keeps repeating
             // while it returns true. Every exit path returns _isTimerStart, so clearing
             // that flag anywhere is the only way polling stops.
@@ -42,12 +41,12 @@ namespace TVCompetition.Views
                     // task below. Convert.ToInt32 turns a null parameter into 0 and throws
                     // FormatException on non-numeric text; that exception lands in the
                     // catch at the bottom and the tick is skipped.
-                    int userid1 = Convert.ToInt32(competitionsPlaying.Touch1.CommandParameter);
-                    int userid2 = Convert.ToInt32(competitionsPlaying.Touch2.CommandParameter);
-                    int userid3 = Convert.ToInt32(competitionsPlaying.Touch3.CommandParameter);
-                    int userid4 = Convert.ToInt32(competitionsPlaying.Touch4.CommandParameter);
-                    int userid5 = Convert.ToInt32(competitionsPlaying.Touch5.CommandParameter);
-                    int userid6 = Convert.ToInt32(competitionsPlaying.Touch6.CommandParameter);
+                    int userid1 = Convert.ToInt32(Touch1.CommandParameter);
+                    int userid2 = Convert.ToInt32(Touch2.CommandParameter);
+                    int userid3 = Convert.ToInt32(Touch3.CommandParameter);
+                    int userid4 = Convert.ToInt32(Touch4.CommandParameter);
+                    int userid5 = Convert.ToInt32(Touch5.CommandParameter);
+                    int userid6 = Convert.ToInt32(Touch6.CommandParameter);
                     // StartNew with an async delegate returns a Task<Task>. Anything thrown
                     // after the first await inside it, such as a failed request, a decrypt
                     // error or bad JSON, surfaces on that inner task and never reaches the
@@ -58,12 +57,12 @@ namespace TVCompetition.Views
                         // The flag is checked again here because it can be cleared between
                         // the timer firing and this task starting, for example by a
                         // previous tick that navigated away.
-                        if (competitionsPlaying._isTimerStart)
+                        if (_isTimerStart)
                         {
                             string res = null;
                             // A new client is created for each poll and disposed as soon
                             // as the body has been read. Nothing is shared between ticks.
-                            using (HttpClient httpClient = new HttpClient((HttpMessageHandler)new HttpClientHandler()))
+                            using (HttpClient httpClient = new HttpClient(new HttpClientHandler()))
                             {
                                 httpClient.BaseAddress = new Uri(App.BackendUrl);
                                 // GetStringAsync throws on a non-success status, so this
@@ -79,8 +78,8 @@ namespace TVCompetition.Views
                                     // The flag is cleared before the push so that the next
                                     // timer tick returns false and stops. The timer would
                                     // otherwise keep polling behind the profile page.
-                                    competitionsPlaying._isTimerStart = false;
-                                    competitionsPlaying.Navigation.PushAsync((Page)new UserProfile());
+                                    _isTimerStart = false;
+                                    Navigation.PushAsync(new UserProfile());
                                 });
                             }
                             else
@@ -88,8 +87,8 @@ namespace TVCompetition.Views
                                 // The body is encrypted, so it must be decrypted before it
                                 // can be parsed as JSON. Deserializing the raw response
                                 // would fail.
-                                string data2 = SecurityEncryption.DecryptDataRijndael(res);
-                                ServiceLoopData _server = JsonConvert.DeserializeObject<ServiceLoopData>(data2);
+                                string json = SecurityEncryption.DecryptDataRijndael(res);
+                                ServiceLoopData _server = JsonConvert.DeserializeObject<ServiceLoopData>(json);
                                 // The results of these two database calls are not used in
                                 // this method. They are still awaited one after another,
                                 // before the user lookup.
@@ -113,45 +112,45 @@ namespace TVCompetition.Views
                                         // Without the visibility check, each seven-second
                                         // poll would reset the answer, the texts and the
                                         // fade while the user is reading.
-                                        if (!beforquestionAnswer && competitionsPlaying.TopQuestions.IsVisible == false)
+                                        if (!beforquestionAnswer && TopQuestions.IsVisible == false)
                                         {
                                             // A fresh static answer is started for each newly
                                             // shown question. AnswerNumber "0" means nothing has
                                             // been chosen yet. The correct answer is copied from
                                             // the server here.
-                                            CompetitionsPlaying._ApiAnswer = new ApiSendUserAnswer();
-                                            CompetitionsPlaying._ApiAnswer.CompetitionQuestionId = _server.ServiceQuestion.QuestionId.ToString();
-                                            CompetitionsPlaying._ApiAnswer.UserRegisterId = _userreg.UserRegisterId.ToString();
-                                            CompetitionsPlaying._ApiAnswer.AnswerNumber = "0";
-                                            CompetitionsPlaying._ApiAnswer.True = _server.ServiceQuestion.TrueAnswer;
-                                            competitionsPlaying.TopLogo.IsVisible = false;
-                                            competitionsPlaying.TopHowAnswer.IsVisible = false;
-                                            competitionsPlaying.TopQuestions.IsVisible = true;
+                                            _ApiAnswer = new ApiSendUserAnswer();
+                                            _ApiAnswer.CompetitionQuestionId = _server.ServiceQuestion.QuestionId.ToString();
+                                            _ApiAnswer.UserRegisterId = _userreg.UserRegisterId.ToString();
+                                            _ApiAnswer.AnswerNumber = "0";
+                                            _ApiAnswer.True = _server.ServiceQuestion.TrueAnswer;
+                                            TopLogo.IsVisible = false;
+                                            TopHowAnswer.IsVisible = false;
+                                            TopQuestions.IsVisible = true;
                                             // Opacity is set to 0 before the panel fades in, so
                                             // it animates from invisible to opaque over 2000 ms.
                                             // The fade is not awaited, and the texts are filled
                                             // while it runs.
-                                            competitionsPlaying.TopQuestions.Opacity = 0.0;
-                                            competitionsPlaying.TopQuestions.FadeTo(1.0, 2000U, (Easing)null);
+                                            TopQuestions.Opacity = 0;
+                                            TopQuestions.FadeTo(1, 2000);
                                             Vibration.Vibrate();
-                                            competitionsPlaying.lblQuestion.Text = _server.ServiceQuestion.Title;
-                                            competitionsPlaying.btn1.Text = _server.ServiceQuestion.Answer1;
-                                            competitionsPlaying.btn2.Text = _server.ServiceQuestion.Answer2;
-                                            competitionsPlaying.btn3.Text = _server.ServiceQuestion.Answer3;
-                                            competitionsPlaying.btn4.Text = _server.ServiceQuestion.Answer4;
+                                            lblQuestion.Text = _server.ServiceQuestion.Title;
+                                            btn1.Text = _server.ServiceQuestion.Answer1;
+                                            btn2.Text = _server.ServiceQuestion.Answer2;
+                                            btn3.Text = _server.ServiceQuestion.Answer3;
+                                            btn4.Text = _server.ServiceQuestion.Answer4;
                                             // All four buttons are enabled again, because a
                                             // previous question may have left them disabled.
-                                            competitionsPlaying.btn1.IsEnabled = true;
-                                            competitionsPlaying.btn2.IsEnabled = true;
-                                            competitionsPlaying.btn3.IsEnabled = true;
-                                            competitionsPlaying.btn4.IsEnabled = true;
+                                            btn1.IsEnabled = true;
+                                            btn2.IsEnabled = true;
+                                            btn3.IsEnabled = true;
+                                            btn4.IsEnabled = true;
                                         }
                                     }
-                                    else if (competitionsPlaying.TopQuestions.IsVisible || competitionsPlaying.TopHowAnswer.IsVisible)
+                                    else if (TopQuestions.IsVisible || TopHowAnswer.IsVisible)
                                     {
-                                        competitionsPlaying.TopLogo.IsVisible = true;
-                                        competitionsPlaying.TopQuestions.IsVisible = false;
-                                        competitionsPlaying.TopHowAnswer.IsVisible = false;
+                                        TopLogo.IsVisible = true;
+                                        TopQuestions.IsVisible = false;
+                                        TopHowAnswer.IsVisible = false;
                                     }
                                     // Each light record is matched by UserId against the
                                     // six ids read at the start of the tick. Because this
@@ -159,7 +158,7 @@ namespace TVCompetition.Views
                                     // slot with that id. For example, if two slots both
                                     // hold 0, only slot one changes. Slots with no
                                     // matching record keep their previous images.
-                                    foreach (ServiceLight lu in (IEnumerable<ServiceLight>)_server.ServiceLights)
+                                    foreach (ServiceLight lu in _server.ServiceLights)
                                     {
                                         if (userid1 == lu.UserId)
                                         {
@@ -167,27 +166,27 @@ namespace TVCompetition.Views
                                             // for on and red for off, so the images always
                                             // reflect the latest server state.
                                             if (lu.LightOne)
-                                                competitionsPlaying.LightOneUserOne.Source = (ImageSource)"greenalarm.png";
+                                                LightOneUserOne.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightOneUserOne.Source = (ImageSource)"redalarm.png";
+                                                LightOneUserOne.Source = "redalarm.png";
                                             if (lu.LightTwo)
-                                                competitionsPlaying.LightTwoUserOne.Source = (ImageSource)"greenalarm.png";
+                                                LightTwoUserOne.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightTwoUserOne.Source = (ImageSource)"redalarm.png";
+                                                LightTwoUserOne.Source = "redalarm.png";
                                             if (lu.LightThree)
-                                                competitionsPlaying.LightThreeUserOne.Source = (ImageSource)"greenalarm.png";
+                                                LightThreeUserOne.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightThreeUserOne.Source = (ImageSource)"redalarm.png";
+                                                LightThreeUserOne.Source = "redalarm.png";
                                             // All three lights off disables the contestant. The
                                             // IsEnabled check makes the red border and the
                                             // disable happen only on the transition, not on
                                             // every poll.
                                             if (!lu.LightOne && !lu.LightTwo && !lu.LightThree)
                                             {
-                                                if (competitionsPlaying.Touch1.IsEnabled)
+                                                if (Touch1.IsEnabled)
                                                 {
-                                                    competitionsPlaying.ImgComp1.BorderColor = Color.Red;
-                                                    competitionsPlaying.Touch1.IsEnabled = false;
+                                                    ImgComp1.BorderColor = Color.Red;
+                                                    Touch1.IsEnabled = false;
                                                 }
                                             }
                                             else
@@ -195,154 +194,154 @@ namespace TVCompetition.Views
                                                 // Any light still on re-enables a contestant who was
                                                 // disabled earlier, so the server can bring a
                                                 // contestant back.
-                                                competitionsPlaying.ImgComp1.BorderColor = Color.FromHex("#00f017");
-                                                if (!competitionsPlaying.Touch1.IsEnabled)
-                                                    competitionsPlaying.Touch1.IsEnabled = true;
+                                                ImgComp1.BorderColor = Color.FromHex("#00f017");
+                                                if (!Touch1.IsEnabled)
+                                                    Touch1.IsEnabled = true;
                                             }
                                         }
                                         else if (userid2 == lu.UserId)
                                         {
                                             if (lu.LightOne)
-                                                competitionsPlaying.LightOneUserTwo.Source = (ImageSource)"greenalarm.png";
+                                                LightOneUserTwo.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightOneUserTwo.Source = (ImageSource)"redalarm.png";
+                                                LightOneUserTwo.Source = "redalarm.png";
                                             if (lu.LightTwo)
-                                                competitionsPlaying.LightTwoUserTwo.Source = (ImageSource)"greenalarm.png";
+                                                LightTwoUserTwo.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightTwoUserTwo.Source = (ImageSource)"redalarm.png";
+                                                LightTwoUserTwo.Source = "redalarm.png";
                                             if (lu.LightThree)
-                                                competitionsPlaying.LightThreeUserTwo.Source = (ImageSource)"greenalarm.png";
+                                                LightThreeUserTwo.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightThreeUserTwo.Source = (ImageSource)"redalarm.png";
+                                                LightThreeUserTwo.Source = "redalarm.png";
                                             if (!lu.LightOne && !lu.LightTwo && !lu.LightThree)
                                             {
-                                                if (competitionsPlaying.Touch2.IsEnabled)
+                                                if (Touch2.IsEnabled)
                                                 {
-                                                    competitionsPlaying.ImgComp2.BorderColor = Color.Red;
-                                                    competitionsPlaying.Touch2.IsEnabled = false;
+                                                    ImgComp2.BorderColor = Color.Red;
+                                                    Touch2.IsEnabled = false;
                                                 }
                                             }
                                             else
                                             {
-                                                competitionsPlaying.ImgComp2.BorderColor = Color.White;
-                                                if (!competitionsPlaying.Touch2.IsEnabled)
-                                                    competitionsPlaying.Touch2.IsEnabled = true;
+                                                ImgComp2.BorderColor = Color.White;
+                                                if (!Touch2.IsEnabled)
+                                                    Touch2.IsEnabled = true;
                                             }
                                         }
                                         else if (userid3 == lu.UserId)
                                         {
                                             if (lu.LightOne)
-                                                competitionsPlaying.LightOneUserThree.Source = (ImageSource)"greenalarm.png";
+                                                LightOneUserThree.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightOneUserThree.Source = (ImageSource)"redalarm.png";
+                                                LightOneUserThree.Source = "redalarm.png";
                                             if (lu.LightTwo)
-                                                competitionsPlaying.LightTwoUserThree.Source = (ImageSource)"greenalarm.png";
+                                                LightTwoUserThree.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightTwoUserThree.Source = (ImageSource)"redalarm.png";
+                                                LightTwoUserThree.Source = "redalarm.png";
                                             if (lu.LightThree)
-                                                competitionsPlaying.LightThreeUserThree.Source = (ImageSource)"greenalarm.png";
+                                                LightThreeUserThree.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightThreeUserThree.Source = (ImageSource)"redalarm.png";
+                                                LightThreeUserThree.Source = "redalarm.png";
                                             if (!lu.LightOne && !lu.LightTwo && !lu.LightThree)
                                             {
-                                                if (competitionsPlaying.Touch3.IsEnabled)
+                                                if (Touch3.IsEnabled)
                                                 {
-                                                    competitionsPlaying.ImgComp3.BorderColor = Color.Red;
-                                                    competitionsPlaying.Touch3.IsEnabled = false;
+                                                    ImgComp3.BorderColor = Color.Red;
+                                                    Touch3.IsEnabled = false;
                                                 }
                                             }
                                             else
                                             {
-                                                competitionsPlaying.ImgComp3.BorderColor = Color.White;
-                                                if (!competitionsPlaying.Touch3.IsEnabled)
-                                                    competitionsPlaying.Touch3.IsEnabled = true;
+                                                ImgComp3.BorderColor = Color.White;
+                                                if (!Touch3.IsEnabled)
+                                                    Touch3.IsEnabled = true;
                                             }
                                         }
                                         else if (userid4 == lu.UserId)
                                         {
                                             if (lu.LightOne)
-                                                competitionsPlaying.LightOneUserFour.Source = (ImageSource)"greenalarm.png";
+                                                LightOneUserFour.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightOneUserFour.Source = (ImageSource)"redalarm.png";
+                                                LightOneUserFour.Source = "redalarm.png";
                                             if (lu.LightTwo)
-                                                competitionsPlaying.LightTwoUserFour.Source = (ImageSource)"greenalarm.png";
+                                                LightTwoUserFour.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightTwoUserFour.Source = (ImageSource)"redalarm.png";
+                                                LightTwoUserFour.Source = "redalarm.png";
                                             if (lu.LightThree)
-                                                competitionsPlaying.LightThreeUserFour.Source = (ImageSource)"greenalarm.png";
+                                                LightThreeUserFour.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightThreeUserFour.Source = (ImageSource)"redalarm.png";
+                                                LightThreeUserFour.Source = "redalarm.png";
                                             if (!lu.LightOne && !lu.LightTwo && !lu.LightThree)
                                             {
-                                                if (competitionsPlaying.Touch4.IsEnabled)
+                                                if (Touch4.IsEnabled)
                                                 {
-                                                    competitionsPlaying.ImgComp4.BorderColor = Color.Red;
-                                                    competitionsPlaying.Touch4.IsEnabled = false;
+                                                    ImgComp4.BorderColor = Color.Red;
+                                                    Touch4.IsEnabled = false;
                                                 }
                                             }
                                             else
                                             {
-                                                competitionsPlaying.ImgComp4.BorderColor = Color.White;
-                                                if (!competitionsPlaying.Touch4.IsEnabled)
-                                                    competitionsPlaying.Touch4.IsEnabled = true;
+                                                ImgComp4.BorderColor = Color.White;
+                                                if (!Touch4.IsEnabled)
+                                                    Touch4.IsEnabled = true;
                                             }
                                         }
                                         else if (userid5 == lu.UserId)
                                         {
                                             if (lu.LightOne)
-                                                competitionsPlaying.LightOneUserFive.Source = (ImageSource)"greenalarm.png";
+                                                LightOneUserFive.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightOneUserFive.Source = (ImageSource)"redalarm.png";
+                                                LightOneUserFive.Source = "redalarm.png";
                                             if (lu.LightTwo)
-                                                competitionsPlaying.LightTwoUserFive.Source = (ImageSource)"greenalarm.png";
+                                                LightTwoUserFive.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightTwoUserFive.Source = (ImageSource)"redalarm.png";
+                                                LightTwoUserFive.Source = "redalarm.png";
                                             if (lu.LightThree)
-                                                competitionsPlaying.LightThreeUserFive.Source = (ImageSource)"greenalarm.png";
+                                                LightThreeUserFive.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightThreeUserFive.Source = (ImageSource)"redalarm.png";
+                                                LightThreeUserFive.Source = "redalarm.png";
                                             if (!lu.LightOne && !lu.LightTwo && !lu.LightThree)
                                             {
-                                                if (competitionsPlaying.Touch5.IsEnabled)
+                                                if (Touch5.IsEnabled)
                                                 {
-                                                    competitionsPlaying.ImgComp5.BorderColor = Color.Red;
-                                                    competitionsPlaying.Touch5.IsEnabled = false;
+                                                    ImgComp5.BorderColor = Color.Red;
+                                                    Touch5.IsEnabled = false;
                                                 }
                                             }
                                             else
                                             {
-                                                competitionsPlaying.ImgComp5.BorderColor = Color.White;
-                                                if (!competitionsPlaying.Touch5.IsEnabled)
-                                                    competitionsPlaying.Touch5.IsEnabled = true;
+                                                ImgComp5.BorderColor = Color.White;
+                                                if (!Touch5.IsEnabled)
+                                                    Touch5.IsEnabled = true;
                                             }
                                         }
                                         else if (userid6 == lu.UserId)
                                         {
                                             if (lu.LightOne)
-                                                competitionsPlaying.LightOneUserSix.Source = (ImageSource)"greenalarm.png";
+                                                LightOneUserSix.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightOneUserSix.Source = (ImageSource)"redalarm.png";
+                                                LightOneUserSix.Source = "redalarm.png";
                                             if (lu.LightTwo)
-                                                competitionsPlaying.LightTwoUserSix.Source = (ImageSource)"greenalarm.png";
+                                                LightTwoUserSix.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightTwoUserSix.Source = (ImageSource)"redalarm.png";
+                                                LightTwoUserSix.Source = "redalarm.png";
                                             if (lu.LightThree)
-                                                competitionsPlaying.LightThreeUserSix.Source = (ImageSource)"greenalarm.png";
+                                                LightThreeUserSix.Source = "greenalarm.png";
                                             else
-                                                competitionsPlaying.LightThreeUserSix.Source = (ImageSource)"redalarm.png";
+                                                LightThreeUserSix.Source = "redalarm.png";
                                             if (!lu.LightOne && !lu.LightTwo && !lu.LightThree)
                                             {
-                                                if (competitionsPlaying.Touch6.IsEnabled)
+                                                if (Touch6.IsEnabled)
                                                 {
-                                                    competitionsPlaying.ImgComp6.BorderColor = Color.Red;
-                                                    competitionsPlaying.Touch6.IsEnabled = false;
+                                                    ImgComp6.BorderColor = Color.Red;
+                                                    Touch6.IsEnabled = false;
                                                 }
                                             }
                                             else
                                             {
-                                                competitionsPlaying.ImgComp6.BorderColor = Color.White;
-                                                if (!competitionsPlaying.Touch6.IsEnabled)
-                                                    competitionsPlaying.Touch6.IsEnabled = true;
+                                                ImgComp6.BorderColor = Color.White;
+                                                if (!Touch6.IsEnabled)
+                                                    Touch6.IsEnabled = true;
                                             }
                                         }
                                     }
@@ -352,7 +351,7 @@ namespace TVCompetition.Views
                     }).Unwrap().ContinueWith(t => Microsoft.AppCenter.Crashes.Crashes.TrackError(t.Exception.InnerException, new Dictionary<string, string>() { { "CompetitionsPlaying.ServiceLoop", "NotBackRequest" } }), TaskContinuationOptions.OnlyOnFaulted);
                     // This return value decides whether the timer fires again in seven
                     // seconds.
-                    return competitionsPlaying._isTimerRunning = competitionsPlaying._isTimerStart;
+                    return _isTimerRunning = _isTimerStart;
                 }
                 catch (Exception ex)
                 {
@@ -360,10 +359,10 @@ namespace TVCompetition.Views
                     // polling loop. Only errors thrown synchronously in this tick are
                     // reported here.
                     Dictionary<string, string> dictionary = new Dictionary<string, string>() { { "CompetitionsPlaying.ServiceLoop", "NotBackRequest" } };
-                    Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, (IDictionary<string, string>)dictionary);
+                    Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, dictionary);
                     // Polling keeps going after a reported error, as long as the flag is
                     // still set.
-                    return competitionsPlaying._isTimerRunning = competitionsPlaying._isTimerStart;
+                    return _isTimerRunning = _isTimerStart;
                 }
             });
         }
