@@ -34,7 +34,7 @@ namespace TVCompetition.Views
                 _ApiAnswer.AnswerNumber = "4";
 
                 // فراخوانی اطلاعات  محلی کاربر
-                var GetCompetitionAsync = Task.Run(async () => { return await App.Database.GetLocalUserAsync(); }).Result;
+                var LocalUserData = Task.Run(async () => { return await App.Database.GetLocalUserAsync(); }).Result;
 
                 // A wrong answer only costs points when the score is at least 10, so the score
                 // never goes below zero. Below that, the profile is left unchanged: no date stamp
@@ -42,11 +42,9 @@ namespace TVCompetition.Views
                 if (_ApiAnswer.True == "4") // بررسی جواب صحیح و افزودن امتیاز
                 {
                     // شمارش فعالیت ها و امتیاز ها
-                    var temp = GetCompetitionAsync.Score;
-                    var temp2 = GetCompetitionAsync.CountCompetitionActivity; ;
-                    GetCompetitionAsync.Score = temp + 10;
+                    LocalUserData.Score += 10;
                     // Each answer counts as one more activity.
-                    GetCompetitionAsync.CountCompetitionActivity = temp2 + 1;
+                    LocalUserData.CountCompetitionActivity += 1;
 
                     // تحیه تاریخ فعالیت
                     PersianCalendar pc = new PersianCalendar();
@@ -54,30 +52,28 @@ namespace TVCompetition.Views
                     // The date has no zero padding, so the 5th of the 3rd month of 1398 gives
                     // "1398/3/5". Compared as text, such dates do not sort in calendar order.
                     string CurrentDate = String.Format("{0}/{1}/{2}", pc.GetYear(CurD), pc.GetMonth(CurD), pc.GetDayOfMonth(CurD));
-                    GetCompetitionAsync.LastActivityTime = CurrentDate;
+                    LocalUserData.LastActivityTime = CurrentDate;
 
-                    GetCompetitionAsync.Rating = "0";
+                    LocalUserData.Rating = "0";
 
                     // بروز رسانی  اطلاعاتی کاربر باتاریج بروزرسانی
-                    await App.Database.UpdateLocalUserAsync(GetCompetitionAsync);
+                    await App.Database.UpdateLocalUserAsync(LocalUserData);
                 }
-                else if (GetCompetitionAsync.Score >= 10) // بررسی جواب غلط و کم کردن امتیاز
+                else if (LocalUserData.Score >= 10) // بررسی جواب غلط و کم کردن امتیاز
                 {
                     // شمارش فعالیت ها و امتیاز ها
-                    var temp = GetCompetitionAsync.Score;
-                    var temp2 = GetCompetitionAsync.CountCompetitionActivity; ;
-                    GetCompetitionAsync.Score = temp - 10;
-                    GetCompetitionAsync.CountCompetitionActivity = temp2 + 1;
+                    LocalUserData.Score -= 10;
+                    LocalUserData.CountCompetitionActivity += 1;
 
                     // تحیه تاریخ فعالیت
                     PersianCalendar pc = new PersianCalendar();
                     DateTime CurD = DateTime.Now;
                     string CurrentDate = String.Format("{0}/{1}/{2}", pc.GetYear(CurD), pc.GetMonth(CurD), pc.GetDayOfMonth(CurD));
-                    GetCompetitionAsync.LastActivityTime = CurrentDate;
-                    GetCompetitionAsync.Rating = "0";
+                    LocalUserData.LastActivityTime = CurrentDate;
+                    LocalUserData.Rating = "0";
 
                     // بروز رسانی  اطلاعاتی کاربر باتاریج بروزرسانی
-                    await App.Database.UpdateLocalUserAsync(GetCompetitionAsync);
+                    await App.Database.UpdateLocalUserAsync(LocalUserData);
                 }
 
                 var Check = new CheckAnswerQuestions();
@@ -105,12 +101,12 @@ namespace TVCompetition.Views
             }
             catch (Exception ex)
             {
-                Dictionary<string, string> Responses = new Dictionary<string, string>
+                Dictionary<string, string> attributes = new Dictionary<string, string>
                 {
                     { "Questions."+ nameof(Button_Clicked4), "NotBackRequest"}
                 };
 
-                Crashes.TrackError(ex, Responses);
+                Crashes.TrackError(ex, attributes);
 
                 btn1.IsEnabled = true;
                 btn2.IsEnabled = true;

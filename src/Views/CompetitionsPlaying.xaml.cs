@@ -193,37 +193,33 @@ namespace TVCompetition.Views
                 _ApiAnswer.AnswerNumber = "1";
                 // The local user is read with a blocking .Result on a pool thread. The UI thread
                 // waits here until the database call completes.
-                var CountScore = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
+                var LocalUserData = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
                 // A right answer adds 10 points. A wrong answer takes 10 away only while the score
                 // is at least 10, so the score never drops below zero here; from 5, it stays 5.
                 if (_ApiAnswer.True == "1")
                 {
-                    int CountScoreLocal = (int)CountScore.Score;
-                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
-                    CountScore.Score = CountScoreLocal + 10;
+                    LocalUserData.Score += 10;
                     // Each answer counts as one more activity.
-                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
+                    LocalUserData.CountCompetitionActivity += 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     // The date is stored as Persian-calendar year/month/day without zero padding,
                     // for example "1402/7/5".
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
-                    CountScore.LastActivityTime = date;
-                    CountScore.Rating = "0";
-                    await App.Database.UpdateLocalUserAsync(CountScore);
+                    LocalUserData.LastActivityTime = date;
+                    LocalUserData.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(LocalUserData);
                 }
-                else if (CountScore.Score >= 10)
+                else if (LocalUserData.Score >= 10)
                 {
-                    int CountScoreLocal = (int)CountScore.Score;
-                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
-                    CountScore.Score = CountScoreLocal - 10;
-                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
+                    LocalUserData.Score -= 10;
+                    LocalUserData.CountCompetitionActivity += 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
-                    CountScore.LastActivityTime = date;
-                    CountScore.Rating = "0";
-                    await App.Database.UpdateLocalUserAsync(CountScore);
+                    LocalUserData.LastActivityTime = date;
+                    LocalUserData.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(LocalUserData);
                 }
 
                 // The answered question is saved whether the answer was right or wrong. Only
@@ -269,34 +265,30 @@ namespace TVCompetition.Views
             try
             {
                 _ApiAnswer.AnswerNumber = "2";
-                var CountScore = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
+                var LocalUserData = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
                 // This is the same scoring as Button_Clicked1, with "2" as the option compared
                 // against _ApiAnswer.True.
                 if (_ApiAnswer.True == "2")
                 {
-                    int CountScoreLocal = (int)CountScore.Score;
-                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
-                    CountScore.Score = CountScoreLocal + 10;
-                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
+                    LocalUserData.Score += 10;
+                    LocalUserData.CountCompetitionActivity += 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
-                    CountScore.LastActivityTime = date;
-                    CountScore.Rating = "0";
-                    await App.Database.UpdateLocalUserAsync(CountScore);
+                    LocalUserData.LastActivityTime = date;
+                    LocalUserData.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(LocalUserData);
                 }
-                else if (CountScore.Score >= 10)
+                else if (LocalUserData.Score >= 10)
                 {
-                    int CountScoreLocal = (int)CountScore.Score;
-                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
-                    CountScore.Score = CountScoreLocal - 10;
-                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
+                    LocalUserData.Score -= 10;
+                    LocalUserData.CountCompetitionActivity += 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
-                    CountScore.LastActivityTime = date;
-                    CountScore.Rating = "0";
-                    await App.Database.UpdateLocalUserAsync(CountScore);
+                    LocalUserData.LastActivityTime = date;
+                    LocalUserData.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(LocalUserData);
                 }
 
                 CheckAnswerQuestions Question = new CheckAnswerQuestions();
@@ -335,34 +327,30 @@ namespace TVCompetition.Views
             try
             {
                 _ApiAnswer.AnswerNumber = "3";
-                var CountScore = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
+                var LocalUserData = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
                 // This is the same scoring as Button_Clicked1, with "3" as the option compared
                 // against _ApiAnswer.True.
                 if (_ApiAnswer.True == "3")
                 {
-                    int CountScoreLocal = (int)CountScore.Score;
-                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
-                    CountScore.Score = CountScoreLocal + 10;
-                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
+                    LocalUserData.Score += 10;
+                    LocalUserData.CountCompetitionActivity += 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
-                    CountScore.LastActivityTime = date;
-                    CountScore.Rating = "0";
-                    await App.Database.UpdateLocalUserAsync(CountScore);
+                    LocalUserData.LastActivityTime = date;
+                    LocalUserData.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(LocalUserData);
                 }
-                else if (CountScore.Score >= 10)
+                else if (LocalUserData.Score >= 10)
                 {
-                    int CountScoreLocal = (int)CountScore.Score;
-                    int CountCompetitionActivitySuccessLocal = (int)CountScore.CountCompetitionActivity;
-                    CountScore.Score = CountScoreLocal - 10;
-                    CountScore.CountCompetitionActivity = CountCompetitionActivitySuccessLocal + 1;
+                    LocalUserData.Score -= 10;
+                    LocalUserData.CountCompetitionActivity += 1;
                     PersianCalendar persian = new PersianCalendar();
                     DateTime now = DateTime.Now;
                     string date = string.Format("{0}/{1}/{2}", persian.GetYear(now), persian.GetMonth(now), persian.GetDayOfMonth(now));
-                    CountScore.LastActivityTime = date;
-                    CountScore.Rating = "0";
-                    await App.Database.UpdateLocalUserAsync(CountScore);
+                    LocalUserData.LastActivityTime = date;
+                    LocalUserData.Rating = "0";
+                    await App.Database.UpdateLocalUserAsync(LocalUserData);
                 }
 
                 CheckAnswerQuestions Question = new CheckAnswerQuestions();

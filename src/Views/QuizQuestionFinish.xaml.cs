@@ -66,14 +66,12 @@ namespace TVCompetition.Views
             {
                 LocalUser LocalUserData = Task.Run(async () => await App.Database.GetLocalUserAsync()).Result;
 
-                int currentScore = LocalUserData.Score;
-                int currentActivityCount = LocalUserData.CountCompetitionActivity;
-                LocalUserData.Score = currentScore + getscore;
-                LocalUserData.CountCompetitionActivity = currentActivityCount + 1;
+                LocalUserData.Score += getscore;
+                LocalUserData.CountCompetitionActivity += 1;
 
-                string result = Task.Run(async () => await GetTokenRegister.GetTokenAsync()).Result;
+                string token = Task.Run(async () => await GetTokenRegister.GetTokenAsync()).Result;
 
-                QuizFinishUpdate getResult = await CompetitionsData.QuizPackUpdate(LocalUserData, result);
+                QuizFinishUpdate getResult = await CompetitionsData.QuizPackUpdate(LocalUserData, token);
                 LocalUserData.LastActivityTime = getResult.TimeAnswer;
                 LocalUserData.Rating = getResult.Rating;
 
