@@ -37,7 +37,7 @@ namespace TVCompetition.Data
             return _database.Table<CompetitionUser>().ToListAsync();
 
         }
-        public PlayingTVAppViewModel GetCmpetitionsPlayingViewModel()
+        public PlayingTVAppViewModel GetPlayingTVAppViewModel()
         {
             PlayingTVAppViewModel pTVAppViewModel = new PlayingTVAppViewModel();
             pTVAppViewModel.CompetitionConfiguration = Task.Run(async () => await GetConfigurationFollower()).Result;

@@ -21,23 +21,23 @@ namespace TVCompetition.Helper
             rijndaelManaged.KeySize = 128;
             rijndaelManaged.BlockSize = 128;
 
-            byte[] url = Encoding.UTF8.GetBytes(Encryptionkey);
+            byte[] keyBytes = Encoding.UTF8.GetBytes(Encryptionkey);
 
             byte[] key = new byte[16];
-            int valueToCopy = url.Length;
+            int valueToCopy = keyBytes.Length;
             if (valueToCopy > key.Length)
             {
                 valueToCopy = key.Length;
             }
-            Array.Copy(url, key, valueToCopy);
+            Array.Copy(keyBytes, key, valueToCopy);
             rijndaelManaged.Key = key;
             rijndaelManaged.IV = key;
 
 
 
-            ICryptoTransform ientcrypt = rijndaelManaged.CreateEncryptor();
+            ICryptoTransform encryptor = rijndaelManaged.CreateEncryptor();
             Byte[] tmpByte = Encoding.UTF8.GetBytes(dataWithStatic);
-            result = ientcrypt.TransformFinalBlock(tmpByte, 0, tmpByte.Length);
+            result = encryptor.TransformFinalBlock(tmpByte, 0, tmpByte.Length);
 
             string Base64Str = Convert.ToBase64String(result);
 
@@ -52,23 +52,23 @@ namespace TVCompetition.Helper
             rijndaelManaged.KeySize = 128;
             rijndaelManaged.BlockSize = 128;
 
-            byte[] url = Encoding.UTF8.GetBytes(Encryptionkey);
+            byte[] keyBytes = Encoding.UTF8.GetBytes(Encryptionkey);
 
             byte[] key = new byte[16];
-            int valueToCopy = url.Length;
+            int valueToCopy = keyBytes.Length;
             if (valueToCopy > key.Length)
             {
                 valueToCopy = key.Length;
             }
-            Array.Copy(url, key, valueToCopy);
+            Array.Copy(keyBytes, key, valueToCopy);
             rijndaelManaged.Key = key;
             rijndaelManaged.IV = key;
 
 
 
-            ICryptoTransform ientcrypt = rijndaelManaged.CreateEncryptor();
+            ICryptoTransform encryptor = rijndaelManaged.CreateEncryptor();
             Byte[] tmpByte = Encoding.UTF8.GetBytes(textData);
-            result = ientcrypt.TransformFinalBlock(tmpByte, 0, tmpByte.Length);
+            result = encryptor.TransformFinalBlock(tmpByte, 0, tmpByte.Length);
 
             string Base64Str = Convert.ToBase64String(result);
 
@@ -86,14 +86,14 @@ namespace TVCompetition.Helper
                 BlockSize = 128
             };
             byte[] DataToDecrypt = System.Convert.FromBase64String(EncryptedText);
-            byte[] url = Encoding.UTF8.GetBytes(Encryptionkey);
+            byte[] keyBytes = Encoding.UTF8.GetBytes(Encryptionkey);
             byte[] key = new byte[16];
-            int valueToCopy = url.Length;
+            int valueToCopy = keyBytes.Length;
             if (valueToCopy > key.Length)
             {
                 valueToCopy = key.Length;
             }
-            Array.Copy(url, key, valueToCopy);
+            Array.Copy(keyBytes, key, valueToCopy);
             rijndaelManaged.Key = key;
             rijndaelManaged.IV = key;
 

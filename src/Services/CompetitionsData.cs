@@ -34,9 +34,9 @@ namespace TVCompetition.Services
                 var myToken = await GetTokenRegister.GetTokenAsync();
 
                 // The id goes out encrypted in the Id field of HowAnswer.
-                string testid = SecurityEncryption.EncryptDataRijndaelNoStaticKey((id).ToString());
+                string encryptedId = SecurityEncryption.EncryptDataRijndaelNoStaticKey((id).ToString());
                 HowAnswer howAnswer = new HowAnswer();
-                howAnswer.Id = testid;
+                howAnswer.Id = encryptedId;
 
                 using (HttpClient client = new HttpClient(new HttpClientHandler()))
                 {

@@ -91,16 +91,16 @@ namespace TVCompetition.Views
             {
                 if (IsConnected)
                 {
-                    string changed = null;
+                    string response = null;
                     using (var client = new HttpClient(new HttpClientHandler()))
                     {
                         client.BaseAddress = new Uri(App.BackendUrl);
-                        changed = await client.GetStringAsync("app/GetCheckStart");
+                        response = await client.GetStringAsync("app/GetCheckStart");
                     }
 
                     // An empty or null response means no competition is running, so the waiting page
                     // is shown and no local data is touched.
-                    if (string.IsNullOrEmpty(changed))
+                    if (string.IsNullOrEmpty(response))
                     {
                         await Navigation.PushAsync(new BeforStartCompetitions());
                     }
@@ -108,7 +108,7 @@ namespace TVCompetition.Views
                     {
                         // The response body is encrypted; it must be decrypted before the JSON can be
                         // read into ApiCacheData.
-                        var json = SecurityEncryption.DecryptDataRijndael(changed);
+                        var json = SecurityEncryption.DecryptDataRijndael(response);
                         var apicache = JsonConvert.DeserializeObject<ApiCacheData>(json);
 
                         // Every table is cleared before the competition and its contestants are

@@ -148,8 +148,8 @@ namespace TVCompetition.Views {
                 // The raw CommandParameter, not the converted int, becomes the next page's
                 // BindingContext.
                 await Navigation.PushAsync(new CompetitionsUserInfo { BindingContext = sender.CommandParameter });
-            } catch (Exception NotBackRequest) {
-                Microsoft.AppCenter.Crashes.Crashes.TrackError(NotBackRequest, new Dictionary<string, string> {
+            } catch (Exception ex) {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, new Dictionary<string, string> {
                 { "Competitions.Touch1_Completed", "NotBackRequest"}, });
             }
 
@@ -271,10 +271,10 @@ namespace TVCompetition.Views {
                     }
                 }
 
-            } catch (Exception NotBackRequest) {
+            } catch (Exception ex) {
                 // Network, decryption and parse failures are only reported. Borders and tap states
                 // keep their previous values.
-                Microsoft.AppCenter.Crashes.Crashes.TrackError(NotBackRequest, new Dictionary<string, string> {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, new Dictionary<string, string> {
                 { "Competitions.GetLightUser", "NotBackRequest"}, });
             }
         }

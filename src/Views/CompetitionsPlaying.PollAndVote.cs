@@ -66,8 +66,8 @@ namespace TVCompetition.Views
                         ServiceLoopData _server = new ServiceLoopData();
                         // The body arrives encrypted. It must be decrypted before JSON parsing, or
                         // deserialization fails on the raw text.
-                        string Response = SecurityEncryption.DecryptDataRijndael(response);
-                        _server = JsonConvert.DeserializeObject<ServiceLoopData>(Response);
+                        string json = SecurityEncryption.DecryptDataRijndael(response);
+                        _server = JsonConvert.DeserializeObject<ServiceLoopData>(json);
                         // These two database calls run before the UI update and their results are
                         // not used here. The second one is keyed by the config's
                         // TurnLightOffKeyId.

@@ -54,28 +54,28 @@ namespace TVCompetition.Views
                 try
                 {
                     PlayingTVAppViewModel TVAppLocal = new PlayingTVAppViewModel();
-                    TVAppLocal = App.Database.GetCmpetitionsPlayingViewModel();
+                    TVAppLocal = App.Database.GetPlayingTVAppViewModel();
                     // The local database is read once more when CompetitionConfiguration is
                     // missing. If it is still missing, the follower lookup below throws and the
                     // catch reports it, rather than the page holding the main thread.
                     if (TVAppLocal.CompetitionConfiguration == null)
                     {
-                        TVAppLocal = App.Database.GetCmpetitionsPlayingViewModel();
+                        TVAppLocal = App.Database.GetPlayingTVAppViewModel();
                     }
                     CompetitionConfiguration CompetitionConfigurationLocal = TVAppLocal.CompetitionConfiguration;
                     List<CompetitionUser> CompetitionUsersListLocal = TVAppLocal.CompetitionUsersList;
                     // The follower is matched by CompetitionUserId; if no user matches,
-                    // UserginFollowr is null and the next line throws, which the catch below
+                    // UserFollower is null and the next line throws, which the catch below
                     // reports to Crashes.
-                    CompetitionUser UserginFollowr = CompetitionUsersListLocal.Where(i => i.CompetitionUserId == CompetitionConfigurationLocal.FollowerId).FirstOrDefault();
+                    CompetitionUser UserFollower = CompetitionUsersListLocal.Where(i => i.CompetitionUserId == CompetitionConfigurationLocal.FollowerId).FirstOrDefault();
                     // The follower is removed from the list, so the rest of the list fills slots 2
                     // to 6 in their stored order. At least five other users are needed, or an
                     // index below throws.
                     CompetitionUsersListLocal = CompetitionUsersListLocal.Where(i => i.CompetitionUserId != CompetitionConfigurationLocal.FollowerId).ToList();
                     //user 1
-                    ImgComp1.Source = new UriImageSource { Uri = new Uri(UserginFollowr.ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
-                    lblComp1.Text = UserginFollowr.FullName;
-                    Touch1.CommandParameter = UserginFollowr.CompetitionUserId;
+                    ImgComp1.Source = new UriImageSource { Uri = new Uri(UserFollower.ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
+                    lblComp1.Text = UserFollower.FullName;
+                    Touch1.CommandParameter = UserFollower.CompetitionUserId;
 
 
 
@@ -134,8 +134,7 @@ namespace TVCompetition.Views
                 {
                     // The flag is cleared so the polling loop stops before the process ends.
                     _isTimerStart = false;
-                    var BackMainfestPage = Process.GetCurrentProcess();
-                    BackMainfestPage.Kill();
+                    Process.GetCurrentProcess().Kill();
 
                 }
             });

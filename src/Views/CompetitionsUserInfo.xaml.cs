@@ -95,12 +95,12 @@ namespace TVCompetition.Views
                     SelectFollower.Source = new UriImageSource { Uri = new Uri(obj.ImgUrlStart), CachingEnabled = true, CacheValidity = new TimeSpan(1, 0, 0, 0) };
 
                     ////نمایش پخش کننده ویدیو ////
-                    var ch = obj.VideoUrl ?? "";
+                    var videoUrl = obj.VideoUrl ?? "";
                     // A player is added only when the record has a non-blank video address.
-                    if (string.IsNullOrWhiteSpace(ch) == false)
+                    if (string.IsNullOrWhiteSpace(videoUrl) == false)
                     {
                         _VideoPlayer = new FormsVideoLibrary.VideoPlayer();
-                        _VideoPlayer.Source = new FormsVideoLibrary.FileVideoSource { File = ch };
+                        _VideoPlayer.Source = new FormsVideoLibrary.FileVideoSource { File = videoUrl };
                         _VideoPlayer.Play();
                         _VideoPlayer.IsTabStop = true;
                         // 235 matches the height of the grid row that holds _StackVideo.
@@ -142,8 +142,8 @@ namespace TVCompetition.Views
                 ChoiceFollower.IsEnabled = false;
                 // The player is taken out of the layout before moving on to the playing page.
                 _StackVideo.Children.Remove(_VideoPlayer);
-                CacheUserInfo _cahInfo = Task.Run(async () => await App.Database.GetUserInfo()).Result;
-                int _CompetitionUserId = _cahInfo.CompetitionUserId;
+                CacheUserInfo _cacheInfo = Task.Run(async () => await App.Database.GetUserInfo()).Result;
+                int _CompetitionUserId = _cacheInfo.CompetitionUserId;
                 var _objActive = new ServiceActiveUser();
                 _objActive.AfterUserId = _CompetitionUserId;
                 // BeforUserId stays 0 when no follower configuration is stored.

@@ -33,8 +33,7 @@ namespace TVCompetition.Views
                 var answer = await DisplayAlert("خروج", "آیا می خواهید از برنامه خارج شوید", "بله", "خیر");
                 if (answer)
                 {
-                    var aps = System.Diagnostics.Process.GetCurrentProcess();
-                    aps.Kill();
+                    System.Diagnostics.Process.GetCurrentProcess().Kill();
                 }
             });
             // Returning true stops the hardware back button from leaving this page; the app closes

@@ -98,13 +98,13 @@ namespace TVCompetition.Views
 
                 var _code = CodeConfirm.Text.ToString();
 
-                var chackMobileCode = await CompetitionsData.SendCodeCheck(new MobileCode
+                var checkMobileCode = await CompetitionsData.SendCodeCheck(new MobileCode
                 {
                     Phone = _UserRegister.Mobile,
                     Code = _code
                 });
 
-                if (chackMobileCode)
+                if (checkMobileCode)
                 {
                     // BeforRegister marks a player the server already knows. Their stored id,
                     // score and activity are copied locally, and SendRegister is skipped.

@@ -72,13 +72,13 @@ namespace TVCompetition.Views
                 }
                 catch (Exception ex)
                 {
-                    Dictionary<string, string> diction = new Dictionary<string, string>()
+                    Dictionary<string, string> attributes = new Dictionary<string, string>()
                     {
                         { nameof(RegisterStepMobile)+"."+nameof(OnAppearing),
                             "NotBackRequest"}
                     };
 
-                    Crashes.TrackError(ex, diction);
+                    Crashes.TrackError(ex, attributes);
 
                 }
             }
@@ -126,8 +126,8 @@ namespace TVCompetition.Views
 
                 // Exactly eleven ASCII digits with nothing else. For example "09121234567" passes,
                 // while "+989121234567" and "9121234567" fail.
-                Regex CheckSotup_MOBILE = new Regex("^[0-9]{11}$");
-                if (CheckSotup_MOBILE.IsMatch(EntryMobile.Text.ToString()))
+                Regex CheckMobile = new Regex("^[0-9]{11}$");
+                if (CheckMobile.IsMatch(EntryMobile.Text.ToString()))
                 {
                     // اگر بعد ورود باشد بررسی کنیم که 
                     //کاربر ثبت نام شده یا خیر
@@ -211,12 +211,12 @@ namespace TVCompetition.Views
 
             catch (Exception ex)
             {
-                Dictionary<string, string> diction = new Dictionary<string, string>()
+                Dictionary<string, string> attributes = new Dictionary<string, string>()
                     {
                         { nameof(RegisterStepMobile)+"."+nameof(NextPhoneStep),
                             "NotBackRequest"}
                     };
-                Crashes.TrackError(ex, diction);
+                Crashes.TrackError(ex, attributes);
 
                 NextPhonePage.IsEnabled = true;
                 activity.IsRunning = false;
