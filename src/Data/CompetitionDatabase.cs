@@ -108,7 +108,7 @@ namespace TVCompetition.Data
         public void SaveConfig(int id)
         {
             _database.DeleteAllAsync<CompetitionConfiguration>().Wait();
-            var ok = Task.Run(async () => await SaveConfigurationFollower(id)).Result;
+            Task.Run(async () => await SaveConfigurationFollower(id)).Wait();
         }
 
         public Task<CompetitionConfiguration> GetConfigurationFollower()

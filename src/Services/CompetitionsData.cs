@@ -34,7 +34,7 @@ namespace TVCompetition.Services
                 var myToken = await GetTokenRegister.GetTokenAsync();
 
                 // The id goes out encrypted in the Id field of HowAnswer.
-                string encryptedId = SecurityEncryption.EncryptDataRijndaelNoStaticKey((id).ToString());
+                string encryptedId = SecurityEncryption.EncryptDataRijndaelNoStaticKey(id.ToString());
                 HowAnswer howAnswer = new HowAnswer();
                 howAnswer.Id = encryptedId;
 
@@ -233,7 +233,6 @@ namespace TVCompetition.Services
                     ApiUserRegister userregister = new ApiUserRegister { Name = name, Province = province, Mobile = mobile };
                     var stringContent = new StringContent(JsonConvert.SerializeObject(userregister), Encoding.UTF8, "application/json");
                     var result = await client.PostAsync("app/SendRegister/", stringContent);
-                    var statuscode = result.StatusCode.ToString();
 
                     // The body is decrypted regardless of the status code, so an error body lands
                     // in the catch block through decryption or parsing.
@@ -471,7 +470,6 @@ namespace TVCompetition.Services
                     NameUserClient _nameUserClient = new NameUserClient { name = name };
                     var stringContent = new StringContent(JsonConvert.SerializeObject(_nameUserClient), Encoding.UTF8, "application/json");
                     var result = await client.PostAsync("app/CheckUserClientName/", stringContent);
-                    var statuscode = result.StatusCode.ToString();
 
                     var resultContent = SecurityEncryption.DecryptDataRijndael(await result.Content.ReadAsStringAsync());
 
@@ -572,7 +570,7 @@ namespace TVCompetition.Services
 
                     var getId = JsonConvert.DeserializeObject<Competition>(resultContent);
                     // A null deserialization result throws here, which leads to a return of 0.
-                    return Convert.ToInt32(getId.CompetitionId);
+                    return getId.CompetitionId;
                 }
                 catch (Exception ex)
                 {
@@ -656,7 +654,6 @@ namespace TVCompetition.Services
                     MobileViewModel mobilemodel = new MobileViewModel { mobilenum = _mobile };
                     var stringContent = new StringContent(JsonConvert.SerializeObject(mobilemodel), Encoding.UTF8, "application/json");
                     var result = await client.PostAsync("AppUser/SmsCode/", stringContent);
-                    var statuscode = result.StatusCode.ToString();
                     string codeResult = SecurityEncryption.DecryptDataRijndael(await result.Content.ReadAsStringAsync());
                     checkcode = Convert.ToBoolean(codeResult);
                 }

@@ -182,8 +182,7 @@ namespace TVCompetition.Views {
                     ServiceLoopBD = await client.GetStringAsync($"app/ServiceLoop");
                 }
                 ServiceLoopBD = SecurityEncryption.DecryptDataRijndael(ServiceLoopBD);
-                ServiceLoopData dataLight = new ServiceLoopData();
-                dataLight = JsonConvert.DeserializeObject<ServiceLoopData>(ServiceLoopBD);
+                ServiceLoopData dataLight = JsonConvert.DeserializeObject<ServiceLoopData>(ServiceLoopBD);
                 // A contestant missing from ServiceLights keeps its current border and enabled
                 // state.
                 foreach (var item in dataLight.ServiceLights) {

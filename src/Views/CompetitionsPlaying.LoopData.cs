@@ -44,15 +44,13 @@ namespace TVCompetition.Views
                     return;
                 }
 
-                var _server = new ServiceLoopData();
                 // The reply body is ciphertext. It has to be decrypted before deserializing,
                 // because the JSON only exists after decryption.
                 var data = SecurityEncryption.DecryptDataRijndael(response);
 
-                // This replaces the empty instance built above, so the later reads of
-                // ServiceConfig, ServiceQuestion and ServiceLights depend on those members being
-                // present in the decrypted JSON.
-                _server = JsonConvert.DeserializeObject<ServiceLoopData>(data);
+                // The later reads of ServiceConfig, ServiceQuestion and ServiceLights depend on
+                // those members being present in the decrypted JSON.
+                var _server = JsonConvert.DeserializeObject<ServiceLoopData>(data);
 
                 // These awaits run before the question check. Any state they refresh locally is in
                 // place before the UI update is posted.

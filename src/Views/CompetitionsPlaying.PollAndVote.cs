@@ -63,11 +63,10 @@ namespace TVCompetition.Views
                             });
                             return;
                         }
-                        ServiceLoopData _server = new ServiceLoopData();
                         // The body arrives encrypted. It must be decrypted before JSON parsing, or
                         // deserialization fails on the raw text.
                         string json = SecurityEncryption.DecryptDataRijndael(response);
-                        _server = JsonConvert.DeserializeObject<ServiceLoopData>(json);
+                        ServiceLoopData _server = JsonConvert.DeserializeObject<ServiceLoopData>(json);
                         // These two database calls run before the UI update and their results are
                         // not used here. The second one is keyed by the config's
                         // TurnLightOffKeyId.
@@ -81,8 +80,7 @@ namespace TVCompetition.Views
                         // false.
                         if (_server.ServiceQuestion.QuestionId != 0 && _server.ServiceConfig.ActiveQuestion == true)
                         {
-                            bool ii = await CompetitionClass.CheckBeforAnswer(_server.ServiceQuestion.QuestionId);
-                            beforquestionAnswer = ii;
+                            beforquestionAnswer = await CompetitionClass.CheckBeforAnswer(_server.ServiceQuestion.QuestionId);
                         }
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -492,7 +490,7 @@ namespace TVCompetition.Views
             {
                 try
                 {
-                    int userid = Convert.ToInt32(((TouchView)sender).CommandParameter);
+                    int userid = Convert.ToInt32(sender.CommandParameter);
                     await CompetitionsData.SendMemeberAsync(userid);
                     // The fade is awaited so the panel finishes fading out before it is hidden and
                     // the logo comes back.

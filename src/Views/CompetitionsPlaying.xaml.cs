@@ -53,8 +53,7 @@ namespace TVCompetition.Views
             {
                 try
                 {
-                    PlayingTVAppViewModel TVAppLocal = new PlayingTVAppViewModel();
-                    TVAppLocal = App.Database.GetPlayingTVAppViewModel();
+                    PlayingTVAppViewModel TVAppLocal = App.Database.GetPlayingTVAppViewModel();
                     // The local database is read once more when CompetitionConfiguration is
                     // missing. If it is still missing, the follower lookup below throws and the
                     // catch reports it, rather than the page holding the main thread.

@@ -83,9 +83,7 @@ namespace TVCompetition.Views
                     // XAML resolve; a later appearance takes the id from that record.
                     var QueenId = this.BindingContext;
                     int Queen = QueenId is CompetitionUser shown ? shown.CompetitionUserId : System.Convert.ToInt32(QueenId);
-                    CompetitionUser obj = new CompetitionUser();
-
-                    obj = Task.Run(async () => await App.Database.GetCompetitionUserSingleAsync(Queen)).Result;
+                    CompetitionUser obj = Task.Run(async () => await App.Database.GetCompetitionUserSingleAsync(Queen)).Result;
                     if (obj == null)
                     {
                         obj = Task.Run(async () => await App.Database.GetCompetitionUserSingleAsync(Queen)).Result;
@@ -104,7 +102,7 @@ namespace TVCompetition.Views
                         _VideoPlayer.Play();
                         _VideoPlayer.IsTabStop = true;
                         // 235 matches the height of the grid row that holds _StackVideo.
-                        _VideoPlayer.HeightRequest = System.Convert.ToDouble(235);
+                        _VideoPlayer.HeightRequest = 235;
                         _StackVideo.Children.Add(_VideoPlayer);
 
                     }
@@ -148,8 +146,7 @@ namespace TVCompetition.Views
                 _objActive.AfterUserId = _CompetitionUserId;
                 // BeforUserId stays 0 when no follower configuration is stored.
                 _objActive.BeforUserId = 0;
-                CompetitionConfiguration _configure = new CompetitionConfiguration();
-                _configure = Task.Run(async () => await App.Database.GetConfigurationFollower()).Result;
+                CompetitionConfiguration _configure = Task.Run(async () => await App.Database.GetConfigurationFollower()).Result;
                 if (_configure != null)
                 {
                     _objActive.BeforUserId = _configure.FollowerId;

@@ -96,7 +96,7 @@ namespace TVCompetition.Views
                     return;
                 }
 
-                var _code = CodeConfirm.Text.ToString();
+                var _code = CodeConfirm.Text;
 
                 var checkMobileCode = await CompetitionsData.SendCodeCheck(new MobileCode
                 {

@@ -50,10 +50,8 @@ namespace TVCompetition.Views
                 try
                 {
                     lblErrorPhone.IsVisible = false;
-                    _ApiUserRegister = new UserRegister();
-                    // Replaces the object from the line above. The field ends up null when
-                    // BindingContext is not a UserRegister, and the next line then throws into the
-                    // catch below.
+                    // The field ends up null when BindingContext is not a UserRegister, and the
+                    // next line then throws into the catch below.
                     _ApiUserRegister = BindingContext as UserRegister;
                     if (_ApiUserRegister.BeforRegister == false)
                     {
@@ -127,11 +125,11 @@ namespace TVCompetition.Views
                 // Exactly eleven ASCII digits with nothing else. For example "09121234567" passes,
                 // while "+989121234567" and "9121234567" fail.
                 Regex CheckMobile = new Regex("^[0-9]{11}$");
-                if (CheckMobile.IsMatch(EntryMobile.Text.ToString()))
+                if (CheckMobile.IsMatch(EntryMobile.Text))
                 {
                     // اگر بعد ورود باشد بررسی کنیم که 
                     //کاربر ثبت نام شده یا خیر
-                    LocalUser DuplicatRegister = await CompetitionsData.CheckDuplicatRegisterAsync(EntryMobile.Text.ToString());
+                    LocalUser DuplicatRegister = await CompetitionsData.CheckDuplicatRegisterAsync(EntryMobile.Text);
                     // In sign-in mode the number must already exist. A UserRegisterId of 0 from
                     // the lookup means no account was found.
                     if (_ApiUserRegister.BeforRegister == true)
@@ -150,7 +148,7 @@ namespace TVCompetition.Views
                         // page, which receives the same object, has the full user data.
                         _ApiUserRegister.UserRegisterId = DuplicatRegister.UserRegisterId;
                         _ApiUserRegister.Name = DuplicatRegister.UserName;
-                        _ApiUserRegister.Mobile = EntryMobile.Text.ToString();
+                        _ApiUserRegister.Mobile = EntryMobile.Text;
                         _ApiUserRegister.Score = DuplicatRegister.Score;
                         _ApiUserRegister.CountActivity = DuplicatRegister.CountCompetitionActivity;
                         _ApiUserRegister.LastQuizPackId = DuplicatRegister.LastQuizPackId;
@@ -169,7 +167,7 @@ namespace TVCompetition.Views
                             // Registration mode accepts only numbers the lookup reports as unused
                             // (id 0). Only then is the mobile number stored before moving on to
                             // confirmation.
-                            _ApiUserRegister.Mobile = EntryMobile.Text.ToString();
+                            _ApiUserRegister.Mobile = EntryMobile.Text;
                             await Navigation.PushAsync(new RegisterStepCodeConfirm
                             {
                                 BindingContext = _ApiUserRegister

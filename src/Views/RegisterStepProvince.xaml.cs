@@ -31,7 +31,6 @@ namespace TVCompetition.Views
             {
                 try
                 {
-                    _apiUserRegister = new UserRegister();
                     // BindingContext is set by whoever pushed this page; if it is missing or not a
                     // UserRegister, the cast yields null, Name throws, and the catch only reports
                     // it, so the page stays with a null _apiUserRegister.
