@@ -1,8 +1,10 @@
+using SQLite;
+
 namespace TVCompetition.Models
 {
     public class ChangeFollower
     {
-        [SQLite.PrimaryKeyAttribute, SQLite.AutoIncrementAttribute]
+        [PrimaryKey, AutoIncrement]
         public int Id { get; set; }
         public int ChangeFollowerServer { get; set; }
     }

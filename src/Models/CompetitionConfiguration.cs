@@ -1,8 +1,10 @@
+using SQLite;
+
 namespace TVCompetition.Models
 {
     public class CompetitionConfiguration
     {
-        [SQLite.PrimaryKeyAttribute, SQLite.AutoIncrementAttribute]
+        [PrimaryKey, AutoIncrement]
         public int Id { get; set; }
         public int FollowerId { get; set; }
     }

@@ -1,8 +1,10 @@
+using SQLite;
+
 namespace TVCompetition.Models
 {
     public class HistoryChangeFollower
     {
-        [SQLite.PrimaryKeyAttribute, SQLite.AutoIncrementAttribute]
+        [PrimaryKey, AutoIncrement]
         public int Id { get; set; }
         public int CompetitionsId { get; set; }
         public int ChangeFollwer { get; set; }

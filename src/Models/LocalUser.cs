@@ -1,9 +1,11 @@
+using SQLite;
+
 namespace TVCompetition.Models
 {
-    [SQLite.TableAttribute("LocalUser")]
+    [Table("LocalUser")]
     public class LocalUser
     {
-        [SQLite.PrimaryKeyAttribute, SQLite.AutoIncrementAttribute]
+        [PrimaryKey, AutoIncrement]
         public int Id { get; set; }
 
         public int UserRegisterId { get; set; }

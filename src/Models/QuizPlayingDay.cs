@@ -1,8 +1,10 @@
+using SQLite;
+
 namespace TVCompetition.Models
 {
     public class QuizPlayingDay
     {
-        [SQLite.PrimaryKeyAttribute, SQLite.AutoIncrementAttribute]
+        [PrimaryKey, AutoIncrement]
         public int Id { get; set; }
         public string CurrentTime { get; set; }
         public int CountServer { get; set; }
